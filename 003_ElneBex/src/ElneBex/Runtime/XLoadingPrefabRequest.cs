@@ -1,0 +1,54 @@
+using System;
+using System.Collections;
+using AssetBundles;
+using UnityEngine;
+using System.Runtime.CompilerServices;
+
+namespace ElneBex.Runtime
+{
+	public class XLoadingPrefabRequest : XLoadingRequest
+	{
+		public Action<GameObject> OnLoaded;
+		public Action OnLoadFailed;
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public XLoadingPrefabRequest(string assetName, Action<GameObject> OnLoaded, Action OnLoadFailed = null) : base(assetName, XResourceType.Prefab)
+		{
+			this.OnLoaded = OnLoaded;
+			this.OnLoadFailed = OnLoadFailed;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public override IEnumerator LoadingAsync()
+		{
+			// Package and asset share one name, so assetName must name both.
+			var assetLoadRequest = AssetBundleManager.LoadAssetAsync(this.assetName, this.assetName, typeof (GameObject));
+			// No load operation means neither callback runs; the caller hears nothing.
+			if(assetLoadRequest == null) yield break;	
+			yield return assetLoadRequest;
+			var asset = assetLoadRequest.GetAsset<GameObject>();
+			if(asset != null)
+			{
+				var go = GameObject.Instantiate(asset) as GameObject;
+				var goName = go.name;
+				// Strips the "(Clone)" suffix Instantiate appends, so the instance carries the
+				// asset's own name.
+				go.name = goName.Remove(goName.LastIndexOf("(Clone)"));
+				// Each instance gets its own unloader, so destroying the object releases the
+				// package it was loaded from.
+				var autoDispose = go.AddComponent<XAutoUnload>();
+				autoDispose.Initialize(this.assetName);
+				if(OnLoaded != null) OnLoaded(go);
+			}
+			else if(OnLoadFailed != null)
+				OnLoadFailed();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public override void Dispose()
+		{
+			base.Dispose();
+			if(OnLoaded != null) OnLoaded = null;
+			if(OnLoadFailed != null) OnLoadFailed = null;
+		}
+	}
+}

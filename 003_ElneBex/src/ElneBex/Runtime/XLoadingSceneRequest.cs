@@ -1,0 +1,44 @@
+using System;
+using System.Collections;
+using AssetBundles;
+using UnityEngine;
+using System.Runtime.CompilerServices;
+
+namespace ElneBex.Runtime
+{
+	public class XLoadingSceneRequest : XLoadingRequest
+	{
+		public string sceneName;
+		public bool isAdditive;
+		public Action OnLoaded;
+		public Action OnLoadFailed;
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public override IEnumerator LoadingAsync()
+		{
+			// No constructor sets sceneName or isAdditive, so callers must assign them before
+			// starting the coroutine.
+			var assetLoadRequest = AssetBundleManager.LoadLevelAsync(this.assetName, this.sceneName, this.isAdditive) as AssetBundleLoadLevelOperation;
+			if(assetLoadRequest == null) yield break;	
+
+			yield return assetLoadRequest;
+
+			// Success is judged only by an empty download error; no loaded object is checked.
+			if(string.IsNullOrEmpty(assetLoadRequest.DownloadingError))
+			{
+				if(OnLoaded != null) OnLoaded();
+			}
+			else if(OnLoadFailed != null)
+				OnLoadFailed();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public override void Dispose()
+		{
+			base.Dispose();
+			this.sceneName = null;
+			if(OnLoaded != null) OnLoaded = null;
+			if(OnLoadFailed != null) OnLoadFailed = null;
+		}
+	}
+}
