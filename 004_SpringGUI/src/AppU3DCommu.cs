@@ -3,12 +3,6 @@ using System;
 using ElneBex.Runtime;
 using UnityEngine.SceneManagement;
 using Object = UnityEngine.Object;
-using SkillEditor;
-using IdealEditor;
-using XNetworkManager;
-using SimpleJSON;
-using DarkGodsDemo;
-using Sys_System;
 public class AppU3DCommu : MonoBehaviour {
     private string url = "https://pm.projectsite.example/pmwork/html/pmcenter/webgis/ProjectAsset";
     private bool m_bShouldProcessTouch = true;

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using ElneBex.Runtime;
 using System;
-using DynamicSceneManager;
 using SpringGUI;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using UnityEngine;
 using ElneBex.Runtime;
-using Define3;
-using SkillEditor;
 using UnityEngine.SceneManagement;
 
 public class MainController : SingletonScript<MainController>

@@ -1,9 +1,7 @@
 using DG.Tweening;
-using FrostweepGames.WebGLPluginForUnity.Examples;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using XNetworkManager;
 
 
 /// <summary>

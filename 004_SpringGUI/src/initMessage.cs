@@ -1,9 +1,5 @@
 using UnityEngine.UI;
 using System;
-using Sys_LogSampling;
-using SimpleJSON;
-using IdealEditor;
-using XNetworkManager;
 using UnityEngine;
 
 public class initMessage : IDataCache

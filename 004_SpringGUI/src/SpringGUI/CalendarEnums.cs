@@ -21,4 +21,15 @@ namespace SpringGUI
         Standard = 0,
         Chinese = 1
     }
+
+    /// <summary>
+    /// 日期赋值方式：年 或 年月
+    /// (the pickers' refreshDateText: Year only formats the text, YearAndMonth also fills the
+    /// picker's month and day and, in Day mode, refreshes the progress)
+    /// </summary>
+    public enum DisplayType
+    {
+        Year = 0,
+        YearAndMonth = 1
+    }
 }

@@ -9,6 +9,13 @@ namespace ElneBex.Runtime
 		public XResourceType type;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
+		public XLoadingRequest(string assetName, XResourceType type)
+		{
+			this.assetName = assetName;
+			this.type = type;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public virtual IEnumerator LoadingAsync()
 		{
 			// Base request completes after one frame without loading anything.

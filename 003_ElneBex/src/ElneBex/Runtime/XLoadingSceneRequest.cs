@@ -14,10 +14,18 @@ namespace ElneBex.Runtime
 		public Action OnLoadFailed;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
+		public XLoadingSceneRequest(string assetName, string sceneName, Action OnLoaded, Action OnLoadFailed, bool isAdditive) : base(assetName, XResourceType.Scene)
+		{
+			this.sceneName = sceneName;
+			this.OnLoaded = OnLoaded;
+			this.OnLoadFailed = OnLoadFailed;
+			this.isAdditive = isAdditive;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override IEnumerator LoadingAsync()
 		{
-			// No constructor sets sceneName or isAdditive, so callers must assign them before
-			// starting the coroutine.
+			// The bundle is named by assetName; the scene inside it keeps sceneName's casing.
 			var assetLoadRequest = AssetBundleManager.LoadLevelAsync(this.assetName, this.sceneName, this.isAdditive) as AssetBundleLoadLevelOperation;
 			if(assetLoadRequest == null) yield break;	
 

@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace SpringGUI
+{
+    /// <summary>
+    /// 日历控件
+    /// Shows the grid CalendarData gives (days, months or years by CalendarType) as buttons it
+    /// creates under itself. A click on an item raises onDayClick with that item's date.
+    /// </summary>
+    public class Calendar : MonoBehaviour
+    {
+        // Item buttons carry this name prefix, so a refresh removes only its own buttons.
+        private const string ItemPrefix = "Item_";
+
+        /// <summary>
+        /// 点击日期事件
+        /// </summary>
+        public UnityEvent<DateTime> onDayClick = new UnityEvent<DateTime>();
+
+        /// <summary>
+        /// 日历显示类型：日、月、年
+        /// </summary>
+        public E_CalendarType CalendarType = E_CalendarType.Day;
+
+        /// <summary>
+        /// 日期赋值方式：年 或 年月
+        /// </summary>
+        public DisplayType DisplayType = DisplayType.YearAndMonth;
+
+        private DateTime _time = DateTime.Today;// 当前显示的日期
+        private CalendarData _calendarData = new CalendarData();
+
+        void Awake()
+        {
+            Refresh();
+        }
+
+        /// <summary>
+        /// 刷新日历：删除旧按钮，按 CalendarType 重建
+        /// </summary>
+        public void Refresh()
+        {
+            // Destroy takes effect at the end of the frame, so walk the children backwards.
+            for (int i = transform.childCount - 1; i >= 0; i--)
+            {
+                Transform child = transform.GetChild(i);
+                if (child.name.StartsWith(ItemPrefix))
+                {
+                    Destroy(child.gameObject);
+                }
+            }
+
+            List<DateTime> items;
+            switch (CalendarType)
+            {
+                case E_CalendarType.Month:
+                    items = _calendarData.Months(_time);
+                    break;
+                case E_CalendarType.Year:
+                    items = _calendarData.Years(_time);
+                    break;
+                default:
+                    items = _calendarData.Days(_time);
+                    break;
+            }
+
+            foreach (DateTime date in items)
+            {
+                CreateItem(date);
+            }
+        }
+
+        /// <summary>
+        /// 创建一个日期按钮，子物体 Text 显示日、月或年
+        /// </summary>
+        private void CreateItem(DateTime date)
+        {
+            string label;
+            string key;
+            switch (CalendarType)
+            {
+                case E_CalendarType.Month:
+                    label = date.Month.ToString();
+                    key = date.ToString("yyyy-MM");
+                    break;
+                case E_CalendarType.Year:
+                    label = date.Year.ToString();
+                    key = date.ToString("yyyy");
+                    break;
+                default:
+                    label = date.Day.ToString();
+                    key = date.ToString("yyyy-MM-dd");
+                    break;
+            }
+
+            GameObject item = new GameObject(ItemPrefix + key);
+            item.transform.SetParent(transform, false);
+            Button button = item.AddComponent<Button>();
+
+            GameObject textObj = new GameObject("Text");
+            textObj.transform.SetParent(item.transform, false);
+            Text text = textObj.AddComponent<Text>();
+            text.text = label;
+
+            button.onClick.AddListener(delegate ()
+            {
+                onDayClick.Invoke(date);
+            });
+        }
+    }
+}
