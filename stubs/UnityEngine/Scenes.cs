@@ -23,7 +23,7 @@ namespace UnityEngine.SceneManagement
         public GameObject[] GetRootGameObjects()
         {
             SceneManager.SceneData data = m_Data;
-            return Engine.LiveGameObjects().Where(g => g.m_Scene == data && g.transform.parent == null).ToArray();
+            return Engine.LiveGameObjects().Where(g => g.m_Scene == data && g.m_Transform.m_Parent == null).ToArray();
         }
 
         public static bool operator ==(Scene a, Scene b) { return a.m_Data == b.m_Data; }
@@ -138,7 +138,7 @@ namespace UnityEngine.SceneManagement
             var data = new SceneData { name = sceneName };
             if (mode == LoadSceneMode.Single)
             {
-                foreach (GameObject root in Engine.LiveGameObjects().Where(g => g.m_Scene != DontDestroyScene && g.transform.parent == null))
+                foreach (GameObject root in Engine.LiveGameObjects().Where(g => g.m_Scene != DontDestroyScene && g.m_Transform.m_Parent == null).ToArray())
                 {
                     Object.DestroyImmediate(root);
                 }

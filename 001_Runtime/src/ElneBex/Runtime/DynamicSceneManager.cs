@@ -36,9 +36,9 @@ namespace ElneBex.Runtime {
         public Transform cameraTrans;
 
         //存储之前已经加载过得场景配置数据
-        private Dictionary<string, SceneConfig> m_DicSceneConfig;
+        private Dictionary<string, SceneConfig> m_DicSceneConfig = new Dictionary<string, SceneConfig>();
         //用于存放所有场景模型的根节点
-        private Dictionary<string, GameObject> m_DicRootV02;
+        private Dictionary<string, GameObject> m_DicRootV02 = new Dictionary<string, GameObject>();
         //场景分组根节点，用于控制显示与隐藏
         private List<DynamicSceneObject>[][] m_ArraySceneGroupRoot;
         //当前激活的场景对象X坐标节点
@@ -53,7 +53,7 @@ namespace ElneBex.Runtime {
         private int m_LastNumZ;
 
         //最后被激活显示的资源组列表
-        private HashSet<List<DynamicSceneObject>> m_hashLastActiveSceneGroup;
+        private HashSet<List<DynamicSceneObject>> m_hashLastActiveSceneGroup = new HashSet<List<DynamicSceneObject>>();
 
         //场景偏移量
         private Vector3 m_SceneOffset;

@@ -70,12 +70,12 @@ namespace ElneBex.Runtime
         }
 
         private Action m_OnNetworkNotAvailable;
-        private List<XLoadingRequest> m_LoadingQueue;
-        private List<XLoadingRequest> m_LoadingList;
+        private List<XLoadingRequest> m_LoadingQueue = new List<XLoadingRequest>();
+        private List<XLoadingRequest> m_LoadingList = new List<XLoadingRequest>();
         private List<XLoadingRequest> m_DisposableList;
         private int m_LoadingCountEachFrame;
         private IEnumerator m_Enumerator;
-        private StringBuilder m_StringBuilder;
+        private StringBuilder m_StringBuilder = new StringBuilder();
 
         public int DisposeWaitTime
         {
