@@ -323,7 +323,7 @@ namespace ElneBex.Runtime {
         //反序列化 
         private DynamicSceneObject[] Deserialize(string[] arrayConfigName) {
 
-            DynamicSceneObject[] arrayObj = CreateScene(arrayConfigName);
+            DynamicSceneObject[] arrayObj = SortByPriority(CreateScene(arrayConfigName));
 
             BuildSceneGroups(arrayObj);
 

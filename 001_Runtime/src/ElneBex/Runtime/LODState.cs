@@ -22,6 +22,7 @@ namespace ElneBex.Runtime
             m_LODData = lodData;
             m_DSManager = dsManager;
             m_GetFocusPosition = getFocusPosition;
+            m_State = (int)lodData.maxRange;
         }
 
         public override void OnEnterState()
