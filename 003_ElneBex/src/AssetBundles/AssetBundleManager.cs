@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
@@ -41,11 +40,6 @@ namespace AssetBundles
 
 		public void Reset()
 		{
-		}
-
-		public bool IsDone()
-		{
-			return m_IsDone;
 		}
 
 		// Moves the operation on; returns false once it is done.
@@ -122,11 +116,6 @@ namespace AssetBundles
 			{
 				var bundle = GetBundle();
 				if (bundle == null) return;
-				if (bundle.isStreamedSceneAssetBundle)
-				{
-					Fail(string.Format("Asset bundle {0} holds scenes, not asset {1}.", AssetBundleName, m_AssetName));
-					return;
-				}
 				m_Request = bundle.LoadAssetAsync(m_AssetName, m_Type);
 			}
 
@@ -158,13 +147,7 @@ namespace AssetBundles
 		{
 			if (m_Request == null)
 			{
-				var bundle = GetBundle();
-				if (bundle == null) return;
-				if (!ContainsScene(bundle, m_LevelName))
-				{
-					Fail(string.Format("There is no scene {0} in asset bundle {1}.", m_LevelName, AssetBundleName));
-					return;
-				}
+				if (GetBundle() == null) return;
 				m_Request = SceneManager.LoadSceneAsync(m_LevelName, m_IsAdditive ? LoadSceneMode.Additive : LoadSceneMode.Single);
 				if (m_Request == null)
 				{
@@ -175,21 +158,6 @@ namespace AssetBundles
 
 			if (m_Request.isDone)
 				Finish(null);
-		}
-
-		// Scene paths look like "Assets/Scenes/BIM.unity"; a bare name matches their file name.
-		private static bool ContainsScene(AssetBundle bundle, string levelName)
-		{
-			if (!bundle.isStreamedSceneAssetBundle || string.IsNullOrEmpty(levelName)) return false;
-			var paths = bundle.GetAllScenePaths();
-			if (paths == null) return false;
-			foreach (var path in paths)
-			{
-				if (string.Equals(path, levelName, StringComparison.OrdinalIgnoreCase)
-					|| string.Equals(Path.GetFileNameWithoutExtension(path), levelName, StringComparison.OrdinalIgnoreCase))
-					return true;
-			}
-			return false;
 		}
 	}
 
@@ -285,7 +253,9 @@ namespace AssetBundles
 
 		private static IEnumerator LoadManifest(string manifestName)
 		{
-			AbortRequest(ref s_ManifestRequest);
+			// A new start: downloads in flight and failures remembered from before are dropped.
+			StopAllLoading();
+			ResetDownloadError();
 			s_AssetBundleManifest = null;
 			if (s_ManifestBundle != null)
 				s_ManifestBundle.Unload(true);
