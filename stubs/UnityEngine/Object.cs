@@ -101,7 +101,7 @@ namespace UnityEngine
                 if (type.IsAssignableFrom(typeof(GameObject))) list.Add(go);
                 foreach (Component c in go.m_Components)
                 {
-                    if (type.IsInstanceOfType(c) && (!(c is Behaviour b) || b.enabled)) list.Add(c);
+                    if (type.IsInstanceOfType(c)) list.Add(c);
                 }
             }
             return list.ToArray();

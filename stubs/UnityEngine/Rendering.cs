@@ -18,7 +18,7 @@ namespace UnityEngine
 
         public static Camera[] allCameras
         {
-            get { return Object.FindObjectsOfType<Camera>(); }
+            get { return Object.FindObjectsOfType<Camera>().Where(c => c.enabled).ToArray(); }
         }
 
         public float aspect { get { return (float)Screen.width / Screen.height; } }

@@ -109,11 +109,11 @@ namespace UnityEngine
         public void SetAsFirstSibling() { SetSiblingIndex(0); }
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
 
-        /// <summary>Relative path of child names, e.g. "Icon/name"; inactive children are found too.</summary>
+        /// <summary>Relative path of child names, e.g. "Icon/name" (a trailing "/" is ignored); inactive children are found too.</summary>
         public Transform Find(string n)
         {
             Transform current = this;
-            foreach (string part in n.Split('/'))
+            foreach (string part in n.TrimEnd('/').Split('/'))
             {
                 Transform next = null;
                 foreach (Transform child in current.m_Children)
