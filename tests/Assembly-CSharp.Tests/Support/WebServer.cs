@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -35,6 +36,14 @@ namespace AssemblyCSharp.Tests
 
         public string Root { get; private set; }
 
+        /// <summary>When set, a request with no reply of its own is answered from this folder (e.g. stubs/www).</summary>
+        public string Folder;
+
+        /// <summary>The repository's stubs/www, which the stand-in web server serves.</summary>
+        public static string StubsWww { get { return Path.GetFullPath(Path.Combine(SourceFile(), "../../../../stubs/www")); } }
+
+        static string SourceFile([CallerFilePath] string path = null) { return path; }
+
         public void Serve(string hostAndPath, string body, int status = 200) { Serve(hostAndPath, Encoding.UTF8.GetBytes(body), status); }
         public void Serve(string hostAndPath, byte[] body, int status = 200) { m_Replies[hostAndPath] = Tuple.Create(status, body); }
 
@@ -49,7 +58,9 @@ namespace AssemblyCSharp.Tests
                 Requests.Enqueue(context.Request.HttpMethod + " " + context.Request.Url.PathAndQuery.TrimStart('/'));
                 using (var reader = new StreamReader(context.Request.InputStream)) Bodies.Enqueue(reader.ReadToEnd());
                 Tuple<int, byte[]> reply;
-                if (!m_Replies.TryGetValue(Uri.UnescapeDataString(key), out reply)) reply = Tuple.Create(404, Encoding.UTF8.GetBytes("not found"));
+                string file = Folder == null ? null : Path.Combine(Folder, Uri.UnescapeDataString(key));
+                if (!m_Replies.TryGetValue(Uri.UnescapeDataString(key), out reply))
+                    reply = File.Exists(file) ? Tuple.Create(200, File.ReadAllBytes(file)) : Tuple.Create(404, Encoding.UTF8.GetBytes("not found"));
                 context.Response.StatusCode = reply.Item1;
                 try
                 {
