@@ -169,7 +169,7 @@ namespace SpringGUI
             RoadProgData data = JsonUtility.FromJson<RoadProgData>(dataStr);
             if (data != null)
             {
-           
+                GameObject.Find("RoadProgController").GetComponent<RoadProgController>().LoadModel(data);
             }
 
         }
