@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ElneBex.Runtime;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -31,6 +32,9 @@ public class PanelInfoManager : SingletonScript<PanelInfoManager>
     void Start()
     {
         Init();
+        pid = PlayerPrefs.GetInt("PID");
+        uid = PlayerPrefs.GetInt("UID");
+        XHttpManager.Instance.Get(string.Format(urlGetConsIdList, pid, uid), null, data => consIds = JsonUtility.FromJson<ConsIdListMd>(data));
     }
 
     void Update()
