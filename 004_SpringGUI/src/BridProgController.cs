@@ -777,7 +777,7 @@ public class BridProgController : SingletonScript<BridProgController>
                 {
                     foreach (Transform item in span)
                     {
-                        if (item.name.StartsWith("细梁"))
+                        if (item.name.StartsWith("系梁"))
                         {
                             SetConsState(item, isHaveDownDZ);
                         }

@@ -147,13 +147,13 @@ public class BridgeChooseClick : IDataCache
                 // workDirection 0 gives YK station labels; any other value gives ZK.
                 if (dataMd.ext[i].workDirection == 0)
                 {
-                    GameObject.Find("Canvas/totalLenght").GetComponent<Text>().text = "总长度:" + dataMd.ext[i].data.modledata.length + "米";
-                    GameObject.Find("Canvas/Text").GetComponent<Text>().text = "起止桩号:YK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_l.ToString()) + "-YK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_r.ToString());
+                    FindObjectOfType<BridgeData>().webPanel.transform.Find("totalLenght").GetComponent<Text>().text = "总长度:" + dataMd.ext[i].data.modledata.length + "米";
+                    FindObjectOfType<BridgeData>().webPanel.transform.Find("Text").GetComponent<Text>().text = "起止桩号:YK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_l.ToString()) + "-YK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_r.ToString());
                 }
                 else
                 {
-                    GameObject.Find("Canvas/totalLenght").GetComponent<Text>().text = "总长度:" + dataMd.ext[i].data.modledata.length + "米";
-                    GameObject.Find("Canvas/Text").GetComponent<Text>().text = "起止桩号:ZK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_l.ToString()) + "-ZK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_r.ToString());
+                    FindObjectOfType<BridgeData>().webPanel.transform.Find("totalLenght").GetComponent<Text>().text = "总长度:" + dataMd.ext[i].data.modledata.length + "米";
+                    FindObjectOfType<BridgeData>().webPanel.transform.Find("Text").GetComponent<Text>().text = "起止桩号:ZK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_l.ToString()) + "-ZK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_r.ToString());
                 }
 
                 // This runs once per ext entry, so with several entries the labels show the last

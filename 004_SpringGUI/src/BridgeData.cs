@@ -34,7 +34,7 @@ public class BridgeData : IDataCache
     private Button closeUIBtn;      //关闭地表覆盖UI按钮
     private Button menuBtn;         //工程名称列表按钮
     private Toggle terrainToggle;   //地表显示按钮
-    private GameObject webPanel;          //总画布
+    internal GameObject webPanel;          //总画布
     private GameObject phonePanel;
     private GameObject terrinRend;
     private GameObject terrinPlane;          //地表面片
