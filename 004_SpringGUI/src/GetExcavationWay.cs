@@ -163,7 +163,7 @@ public class GetExcavationWay : IDataCache
 
                         // Each character goes on its own line so the name reads vertically; text
                         // inside parentheses stays on one line, e.g. "AB(cd)" becomes "A",
-                        // "B(cd)".
+                        // "B", "(cd)".
                         for (int j = 0; j < currentName.Length; j++)
                         {
                             if (j == 0 || ifKuoHao)
