@@ -16,7 +16,6 @@ namespace AssemblyCSharp.Tests
         public void AppStartTellsTheActivityThenTypeTwoLoadsTheBridgeSceneAfterTheBarReaches100()
         {
             using var web = new WebServer { Folder = WebServer.StubsWww };
-            WebCommu.Instance = null; // a fresh player: not an earlier test's WebCommu
             Player.PlayerScenes.Register();
             Player.PlayerScenes.BuildFirstScene("App");
             var slider = GameObject.Find("LoadOneSecens/Slider").GetComponent<Slider>();

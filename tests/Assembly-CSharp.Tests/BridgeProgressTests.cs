@@ -36,19 +36,6 @@ namespace AssemblyCSharp.Tests
             return "{\"assets\":[{\"name\":\"" + name.ToLower() + ".prefab\",\"prefab\":{\"name\":\"" + name + "\"," + renderer + ",\"children\":[{" + renderer + "},{" + renderer + "}]}}]}";
         }
 
-        static GameObject At(Transform root, string path, params Type[] components)
-        {
-            foreach (string name in path.Split('/'))
-            {
-                Transform child = root.Find(name);
-                if (child == null) { child = new GameObject(name).transform; child.SetParent(root, false); }
-                root = child;
-            }
-            GameObject found = root.gameObject;
-            foreach (Type type in components) found.AddComponent(type);
-            return found;
-        }
-
         static Text Label(Transform root, string path) => At(root, path, typeof(Text)).GetComponent<Text>();
         string Text(string path) => m_Canvas.Find(path).GetComponent<Text>().text;
         void Click(string path) => m_Canvas.Find(path).GetComponent<Button>().onClick.Invoke();

@@ -49,15 +49,12 @@ namespace AssemblyCSharp.Tests
             return go;
         }
 
-        static void Page(string message) { GameObject.Find("WebCommu").SendMessage("ExecuteCommand", message); }
-
         /// <summary>Web start, page message 100, the forecast screen laid out, then 101#@1,13,195.</summary>
         WebServer Start(string forecast)
         {
             var web = new WebServer { Folder = WebServer.StubsWww };
             web.Serve(List, ListReply);
             web.Serve(Forecast, forecast);
-            WebCommu.Instance = null; // a fresh player: not an earlier test's WebCommu
             Player.PlayerScenes.Register();
             Player.PlayerScenes.BuildFirstScene("Web");
             Assert.True(Engine.RunUntil(() => Output.Contains("ExternalCall _ReadyBackFun(ok)")), Output);

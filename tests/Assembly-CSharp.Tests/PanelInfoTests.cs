@@ -16,19 +16,6 @@ namespace AssemblyCSharp.Tests
         Transform m_Panel;
         XHttpManager m_Http;
 
-        static GameObject At(Transform root, string path, params Type[] components)
-        {
-            foreach (string name in path.Split('/'))
-            {
-                Transform child = root.Find(name);
-                if (child == null) { child = new GameObject(name).transform; child.SetParent(root, false); }
-                root = child;
-            }
-            GameObject target = root.gameObject;
-            foreach (Type type in components) target.AddComponent(type);
-            return target;
-        }
-
         string Text(string path) => m_Panel.Find("BG/" + path).GetComponent<Text>().text;
         Color ColorOf(string path) => m_Panel.Find(path).GetComponent<Image>().color;
 

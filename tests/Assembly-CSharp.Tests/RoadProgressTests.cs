@@ -30,20 +30,6 @@ namespace AssemblyCSharp.Tests
             return "{\"assets\":[{\"name\":\"" + name.ToLower() + ".prefab\",\"prefab\":{\"name\":\"" + name + "\",\"children\":[" + string.Join(",", children) + "]}}]}";
         }
 
-        static GameObject At(Transform root, string path, params Type[] components)
-        {
-            foreach (string name in path.Split('/'))
-            {
-                Transform child = root.Find(name);
-                if (child == null) { child = new GameObject(name).transform; child.SetParent(root, false); }
-                root = child;
-            }
-            // A UI component swaps the Transform for a RectTransform, so the object is held instead.
-            GameObject target = root.gameObject;
-            foreach (Type type in components) target.AddComponent(type);
-            return target;
-        }
-
         string Text(string path) => m_Canvas.Find(path).GetComponent<Text>().text;
 
         /// <summary>The app start's managers, then the screen's objects as its code looks them up.</summary>

@@ -14,12 +14,9 @@ namespace AssemblyCSharp.Tests
     {
         static Transform Find(string path) { return GameObject.Find(path).transform; }
 
-        static void Page(string message) { GameObject.Find("WebCommu").SendMessage("ExecuteCommand", message); }
-
         /// <summary>Player "Web", run until BIM's UIController has its two panels under Canvas.</summary>
         static void StartWeb()
         {
-            SingletonScript<WebCommu>.Instance = null; // a fresh program: no WebCommu cached from an earlier test
             Player.PlayerScenes.Register();
             Player.PlayerScenes.BuildFirstScene("Web");
             Assert.True(Engine.RunUntil(() => GameObject.Find("Canvas/ScrollView") != null && GameObject.Find("Canvas/PlaceFullScreen") != null, 5));

@@ -33,19 +33,6 @@ public class TunnelProgressTests : EngineTest
         $$"""{"name":"{{name}}","components":[{"type":"UnityEngine.{{type}}"}],"children":[{{children}}]}""";
     static string Bundle(string name, string node) => $$"""{"assets":[{"name":"{{name}}.prefab","prefab":{{node}}}]}""";
 
-    static GameObject At(Transform root, string path, params Type[] components)
-    {
-        foreach (string name in path.Split('/'))
-        {
-            Transform child = root.Find(name);
-            if (child == null) { child = new GameObject(name).transform; child.SetParent(root, false); }
-            root = child;
-        }
-        GameObject go = root.gameObject;
-        foreach (Type type in components) go.AddComponent(type);
-        return go;
-    }
-
     GameObject Obj(string path) => m_Canvas.Find(path).gameObject;
     Text Label(string path) => m_Canvas.Find(path).GetComponent<Text>();
     string[] Texts(params string[] paths) => paths.Select(p => Label(p).text).ToArray();
