@@ -261,10 +261,10 @@ namespace AssemblyCSharp.Tests
 
                 // A change of level switches; a change straight back waits out the cool-down.
                 distance = 500;
-                Assert.True(Engine.RunUntil(() => log.Count == 2));
+                Assert.True(Engine.RunUntil(() => log.Count >= 2));
                 int switchedAt = Time.frameCount;
                 distance = 50;
-                Assert.True(Engine.RunUntil(() => log.Count == 5));
+                Assert.True(Engine.RunUntil(() => log.Count >= 5));
                 Assert.Equal(new[] { "enter Near", "exit Near", "enter Far", "exit Far", "enter Near" }, log);
                 Assert.True(Time.frameCount - switchedAt >= 1 / Engine.FrameTime - 1);
             }
