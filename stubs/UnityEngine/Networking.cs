@@ -38,6 +38,8 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly Task<WebClient.Reply> m_Task;
+        // As in the engine, a reply is seen on a later frame than the one that sent the request.
+        readonly int m_Frame = Time.frameCount;
 
         public WWW(string url) { this.url = url; m_Task = WebClient.Send("GET", url, null, null, null, CancellationToken.None); }
 
@@ -48,7 +50,7 @@ namespace UnityEngine
         }
 
         public string url { get; private set; }
-        public bool isDone { get { return m_Task.IsCompleted; } }
+        public bool isDone { get { return m_Task.IsCompleted && Time.frameCount > m_Frame; } }
         public override bool keepWaiting { get { return !isDone; } }
 
         WebClient.Reply Reply { get { return isDone ? m_Task.Result : null; } }
@@ -216,18 +218,22 @@ namespace UnityEngine.Networking
             {
                 byte[] body = uploadHandler != null ? uploadHandler.data ?? new byte[0] : null;
                 m_Task = WebClient.Send(method, url, body, m_Headers, uploadHandler != null ? uploadHandler.contentType : null, m_Cancel.Token);
+                m_SentFrame = Time.frameCount;
             }
             return new UnityWebRequestAsyncOperation(this);
         }
 
         public AsyncOperation Send() { return SendWebRequest(); }
 
+        int m_SentFrame;
+
         public bool isDone
         {
             get
             {
                 if (m_Reply != null) return true;
-                if (m_Task == null || !m_Task.IsCompleted) return false;
+                // As in the engine, a reply is seen on a later frame than the one that sent the request.
+                if (m_Task == null || !m_Task.IsCompleted || Time.frameCount <= m_SentFrame) return false;
                 m_Reply = m_Task.Result;
                 if (downloadHandler != null) downloadHandler.m_Data = m_Reply.body;
                 return true;
