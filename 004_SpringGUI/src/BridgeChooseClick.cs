@@ -133,6 +133,8 @@ public class BridgeChooseClick : IDataCache
         BridDataMd dataMd = JsonUtility.FromJson<BridDataMd>(dataStr);
         if (dataMd.state)
         {
+            // BridgeData has hidden the web panel, so GameObject.Find no longer reaches its labels.
+            Transform webPanel = FindObjectOfType<BridgeData>().webPanel.transform;
             for (int i = 0; i < dataMd.ext.Length; i++)
             {
                 if (dataMd.ext[i].data.progressdata.Length > 0)
@@ -147,13 +149,13 @@ public class BridgeChooseClick : IDataCache
                 // workDirection 0 gives YK station labels; any other value gives ZK.
                 if (dataMd.ext[i].workDirection == 0)
                 {
-                    FindObjectOfType<BridgeData>().webPanel.transform.Find("totalLenght").GetComponent<Text>().text = "总长度:" + dataMd.ext[i].data.modledata.length + "米";
-                    FindObjectOfType<BridgeData>().webPanel.transform.Find("Text").GetComponent<Text>().text = "起止桩号:YK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_l.ToString()) + "-YK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_r.ToString());
+                    webPanel.Find("totalLenght").GetComponent<Text>().text = "总长度:" + dataMd.ext[i].data.modledata.length + "米";
+                    webPanel.Find("Text").GetComponent<Text>().text = "起止桩号:YK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_l.ToString()) + "-YK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_r.ToString());
                 }
                 else
                 {
-                    FindObjectOfType<BridgeData>().webPanel.transform.Find("totalLenght").GetComponent<Text>().text = "总长度:" + dataMd.ext[i].data.modledata.length + "米";
-                    FindObjectOfType<BridgeData>().webPanel.transform.Find("Text").GetComponent<Text>().text = "起止桩号:ZK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_l.ToString()) + "-ZK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_r.ToString());
+                    webPanel.Find("totalLenght").GetComponent<Text>().text = "总长度:" + dataMd.ext[i].data.modledata.length + "米";
+                    webPanel.Find("Text").GetComponent<Text>().text = "起止桩号:ZK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_l.ToString()) + "-ZK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_r.ToString());
                 }
 
                 // This runs once per ext entry, so with several entries the labels show the last
