@@ -51,9 +51,6 @@ namespace UnityEngine
             return bundle;
         }
 
-        public bool isStreamedSceneAssetBundle { get { return m_Scenes.Count > 0; } }
-        public string[] GetAllScenePaths() { return m_Scenes.ToArray(); }
-        public string[] GetAllAssetNames() { return m_Assets.Keys.ToArray(); }
 
         /// <summary>By the asset's name, its name without extension, ignoring case.</summary>
         public Object LoadAsset(string name, Type type)
@@ -114,7 +111,6 @@ namespace UnityEngine
             name = "AssetBundleManifest";
         }
 
-        public string[] GetAllAssetBundles() { return m_Dependencies.Keys.ToArray(); }
 
         public string[] GetDirectDependencies(string assetBundleName)
         {

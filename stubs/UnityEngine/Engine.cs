@@ -133,8 +133,7 @@ namespace UnityEngine
 
         static MonoBehaviour[] Behaviours()
         {
-            return s_GameObjects.Where(g => !g.m_Destroyed && !g.m_IsAsset)
-                .SelectMany(g => g.m_Components.OfType<MonoBehaviour>()).ToArray();
+            return LiveGameObjects().SelectMany(g => g.m_Components.OfType<MonoBehaviour>()).ToArray();
         }
         #endregion
 
@@ -542,7 +541,6 @@ namespace UnityEngine
         internal Func<bool> m_IsDone;
         internal float m_Progress;
         public bool allowSceneActivation = true;
-        public int priority;
 
         internal AsyncOperation(Func<bool> isDone) { m_IsDone = isDone; }
 

@@ -185,6 +185,7 @@ namespace UnityEngine.Networking
         readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();
         Task<WebClient.Reply> m_Task;
         WebClient.Reply m_Reply;
+        int m_SentFrame;
 
         public string url;
         public string method;
@@ -225,8 +226,6 @@ namespace UnityEngine.Networking
 
         public AsyncOperation Send() { return SendWebRequest(); }
 
-        int m_SentFrame;
-
         public bool isDone
         {
             get
@@ -242,8 +241,6 @@ namespace UnityEngine.Networking
 
         /// <summary>A transport error only; an HTTP error status is not one.</summary>
         public bool isError { get { return isDone && m_Reply.error != null; } }
-        public bool isNetworkError { get { return isError; } }
-        public bool isHttpError { get { return isDone && m_Reply.status >= 400; } }
         public string error { get { return isDone ? m_Reply.error : null; } }
         public long responseCode { get { return isDone ? m_Reply.status : 0; } }
 

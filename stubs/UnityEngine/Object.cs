@@ -10,7 +10,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
     public class MissingReferenceException : Exception
@@ -24,7 +23,6 @@ namespace UnityEngine
         readonly int m_InstanceID = ++s_NextInstanceID;
         string m_Name = string.Empty;
         [NonSerialized] internal bool m_Destroyed;
-        public HideFlags hideFlags;
 
         public string name
         {
@@ -35,7 +33,6 @@ namespace UnityEngine
         internal virtual string GetName() { return m_Name; }
         internal virtual void SetName(string value) { m_Name = value ?? string.Empty; }
 
-        public int GetInstanceID() { return m_InstanceID; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_Destroyed; }
         public static bool operator ==(Object a, Object b)

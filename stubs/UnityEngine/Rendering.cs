@@ -111,7 +111,6 @@ namespace UnityEngine
         }
 
         public Material sharedMaterial { get { return Shared[0]; } set { m_Materials = new[] { value }; m_Instanced = false; } }
-        public Material[] sharedMaterials { get { return Shared.ToArray(); } set { m_Materials = value.ToArray(); m_Instanced = false; } }
 
         /// <summary>Reading material or materials gives this renderer its own copies, as in Unity.</summary>
         public Material material

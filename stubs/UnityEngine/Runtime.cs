@@ -11,10 +11,10 @@ using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, WebGLPlayer = 17 }
+    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, WebGLPlayer = 17 }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
     public enum LogType { Error, Assert, Warning, Log, Exception }
-    public enum KeyCode { None = 0, Escape = 27, Space = 32, Return = 13, Mouse0 = 323 }
+    public enum KeyCode { None = 0, Escape = 27 }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public static class Time
@@ -54,7 +54,6 @@ namespace UnityEngine
 
         public static RuntimePlatform platform = RuntimePlatform.WebGLPlayer;
         public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-        public static bool isPlaying { get { return true; } }
 
         static string Root { get { return Directory.GetCurrentDirectory().Replace('\\', '/'); } }
         public static string dataPath { get { return Root + "/Data"; } }
@@ -90,7 +89,6 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
         public TouchPhase phase;
     }
@@ -144,7 +142,6 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
         public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
         public static void DeleteAll() { s_Values.Clear(); }
-        public static void Save() { }
 
         static T Get<T>(string key, T defaultValue)
         {

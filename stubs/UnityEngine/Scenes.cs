@@ -18,7 +18,6 @@ namespace UnityEngine.SceneManagement
 
         public string name { get { return m_Data != null ? m_Data.name : string.Empty; } }
         public bool isLoaded { get { return m_Data != null && m_Data.isLoaded; } }
-        public bool IsValid() { return m_Data != null; }
 
         public GameObject[] GetRootGameObjects()
         {

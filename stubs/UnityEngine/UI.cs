@@ -91,7 +91,6 @@ namespace UnityEngine.EventSystems
     public interface IEventSystemHandler { }
     public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 }
 
 namespace UnityEngine.UI
@@ -102,7 +101,6 @@ namespace UnityEngine.UI
     public class Graphic : UIBehaviour
     {
         [SerializeField] Color m_Color = Color.white;
-        public bool raycastTarget = true;
 
         public virtual Color color { get { return m_Color; } set { m_Color = value; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
@@ -113,7 +111,6 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         [SerializeField] string m_Text = string.Empty;
-        public int fontSize = 14;
 
         public virtual string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
     }
@@ -129,7 +126,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class Selectable : UIBehaviour
     {
-        public bool interactable = true;
     }
 
     public class Button : Selectable
