@@ -54,49 +54,40 @@ namespace SpringGUI
                 }
             }
 
+            // Each item shows its day, month or year and is named by the date down to that unit.
             List<DateTime> items;
+            Func<DateTime, int> label;
+            string keyFormat;
             switch (CalendarType)
             {
                 case E_CalendarType.Month:
                     items = _calendarData.Months(_time);
+                    label = date => date.Month;
+                    keyFormat = "yyyy-MM";
                     break;
                 case E_CalendarType.Year:
                     items = _calendarData.Years(_time);
+                    label = date => date.Year;
+                    keyFormat = "yyyy";
                     break;
                 default:
                     items = _calendarData.Days(_time);
+                    label = date => date.Day;
+                    keyFormat = "yyyy-MM-dd";
                     break;
             }
 
             foreach (DateTime date in items)
             {
-                CreateItem(date);
+                CreateItem(date, label(date).ToString(), date.ToString(keyFormat));
             }
         }
 
         /// <summary>
         /// 创建一个日期按钮，子物体 Text 显示日、月或年
         /// </summary>
-        private void CreateItem(DateTime date)
+        private void CreateItem(DateTime date, string label, string key)
         {
-            string label;
-            string key;
-            switch (CalendarType)
-            {
-                case E_CalendarType.Month:
-                    label = date.Month.ToString();
-                    key = date.ToString("yyyy-MM");
-                    break;
-                case E_CalendarType.Year:
-                    label = date.Year.ToString();
-                    key = date.ToString("yyyy");
-                    break;
-                default:
-                    label = date.Day.ToString();
-                    key = date.ToString("yyyy-MM-dd");
-                    break;
-            }
-
             GameObject item = new GameObject(ItemPrefix + key);
             item.transform.SetParent(transform, false);
             Button button = item.AddComponent<Button>();
