@@ -19,18 +19,11 @@ namespace AssemblyCSharp.Tests
             return cam;
         }
 
-        static GameObject Child(GameObject parent, string name, params Type[] types)
-        {
-            var go = new GameObject(name, types);
-            go.transform.SetParent(parent.transform);
-            return go;
-        }
-
         static GameObject Marker()
         {
             var marker = new GameObject("TunnelPrefab", typeof(RectTransform), typeof(UILookAt));
-            Child(marker, "Button", typeof(Button));
-            Child(Child(marker, "Icon"), "name", typeof(Text));
+            At(marker.transform, "Button", typeof(Button));
+            At(marker.transform, "Icon/name", typeof(Text));
             return marker;
         }
 
@@ -71,9 +64,9 @@ namespace AssemblyCSharp.Tests
         {
             var go = new GameObject("PlaceImage");
             var load = go.AddComponent<ImgLoad>();
-            load.Loading = Child(go, "Loading");
-            load.LoadFaild = Child(go, "LoadFaild");
-            load.Image = Child(go, "Image", typeof(Image));
+            load.Loading = At(go.transform, "Loading");
+            load.LoadFaild = At(go.transform, "LoadFaild");
+            load.Image = At(go.transform, "Image", typeof(Image));
             return load;
         }
 
@@ -109,10 +102,10 @@ namespace AssemblyCSharp.Tests
         static GameObject Dialog()
         {
             var dialog = new GameObject("Dialog", typeof(RectTransform));
-            Child(dialog, "Title", typeof(Text));
-            Child(dialog, "Msg", typeof(Text));
-            Child(dialog, "Detail", typeof(Text)).GetComponent<Text>().text = "原文";
-            Child(dialog, "Sure", typeof(Button));
+            At(dialog.transform, "Title", typeof(Text));
+            At(dialog.transform, "Msg", typeof(Text));
+            At(dialog.transform, "Detail", typeof(Text)).GetComponent<Text>().text = "原文";
+            At(dialog.transform, "Sure", typeof(Button));
             return dialog;
         }
 
@@ -227,12 +220,12 @@ namespace AssemblyCSharp.Tests
             var holder = new GameObject("TunnelRoot").AddComponent<ChangeShader>();
             holder.shader = Shader.Find("Transparent/Diffuse");
             Engine.Frame();
-            var part = Child(holder.gameObject, "Model", typeof(MeshRenderer));
+            var part = At(holder.transform, "Model", typeof(MeshRenderer));
             Engine.Frame();
             Assert.Same(holder.shader, part.GetComponent<Renderer>().sharedMaterial.shader);
             UnityEngine.Object.Destroy(part);
             Engine.Frames(2);
-            part = Child(holder.gameObject, "Model2", typeof(MeshRenderer));
+            part = At(holder.transform, "Model2", typeof(MeshRenderer));
             Engine.Frames(2);
             Assert.Same(holder.shader, part.GetComponent<Renderer>().sharedMaterial.shader);
 
@@ -257,10 +250,10 @@ namespace AssemblyCSharp.Tests
             Engine.RegisterScene("GISrenmuxin", () =>
             {
                 var canvas = new GameObject("Canvas");
-                canvas.AddComponent<BackWebGis>().btnZoomIn = Child(canvas, "ZoomIn");
+                canvas.AddComponent<BackWebGis>().btnZoomIn = At(canvas.transform, "ZoomIn");
                 var total = new GameObject("TotalCanvas");
-                Child(total, "ImageScreen");
-                Child(total, "ImageScreens");
+                At(total.transform, "ImageScreen");
+                At(total.transform, "ImageScreens");
             });
             SceneManager.LoadScene("GISrenmuxin", LoadSceneMode.Additive);
             Engine.Frame();
