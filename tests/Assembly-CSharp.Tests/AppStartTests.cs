@@ -23,7 +23,7 @@ namespace AssemblyCSharp.Tests
             Assert.True(Engine.RunUntil(() => Output.Contains("Android AndroidExcuteCommand(102)")), Output);
             Assert.Contains("GET pm.example/pmwork/html/pmcenter/webgis/ProjectAsset/AssetBundles/WebGL", web.Requests);
 
-            GameObject.Find("WebCommu").SendMessage("ExecuteCommand", "5#@1,13,195,2");
+            Page("5#@1,13,195,2");
             Assert.Equal(new[] { 1, 13, 195, 2 }, new[] { "UID", "PID", "CID", "Type" }.Select(PlayerPrefs.GetInt));
 
             // One percent a frame; the scene waits for the bar.
