@@ -87,6 +87,10 @@ namespace AssemblyCSharp.Tests
                 Assert.Equal(1, Fetches(web, "materials"));
                 Assert.Single(Errors);
                 Assert.Contains("missing.prefab", Errors[0]);
+                // Asked again, the missing bundle fails at once and still frees its loading slot.
+                manager.LoadPrefabAsync("Missing", null, () => failures++);
+                Assert.True(Engine.RunUntil(() => failures == 2));
+                Assert.False(manager.IsLoading);
 
                 // Destroying the instances unloads the bundle: the next load fetches it again.
                 instances.ForEach(UnityEngine.Object.Destroy);

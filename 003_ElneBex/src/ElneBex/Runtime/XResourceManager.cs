@@ -405,8 +405,8 @@ namespace ElneBex.Runtime
                 return;
             }
 
-            StartCoroutine(LoadingItemCoroutine(request));
             m_LoadingList.Add(request);
+            StartCoroutine(LoadingItemCoroutine(request));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
