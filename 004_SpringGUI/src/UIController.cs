@@ -147,7 +147,7 @@ public class UIController : MonoBehaviour {
                             return;
                         }
                         PlaceFullScreen.transform.Find("Image").GetComponent<Image>().sprite = sprite;
-                        PlaceFullScreen.transform.Find("Title").GetComponentInChildren<Text>().text = prefab.transform.Find("Icon").GetComponentInChildren<Text>().text;
+                        PlaceFullScreen.transform.Find("Title").GetComponentInChildren<Text>(true).text = prefab.transform.Find("Icon").GetComponentInChildren<Text>().text;
                         PlaceFullScreen.SetActive(true);
                     });                  
                 };

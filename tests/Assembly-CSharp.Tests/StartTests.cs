@@ -19,7 +19,7 @@ namespace AssemblyCSharp.Tests
         {
             Player.PlayerScenes.Register();
             Player.PlayerScenes.BuildFirstScene("Web");
-            Assert.True(Engine.RunUntil(() => GameObject.Find("Canvas/ScrollView") != null && GameObject.Find("Canvas/PlaceFullScreen") != null, 5));
+            Assert.True(Engine.RunUntil(() => GameObject.Find("Canvas/ScrollView") != null && Find("Canvas").Find("PlaceFullScreen") != null, 5));
         }
 
         /// <summary>Whether the streamed scene object at this path holds its loaded model.</summary>
@@ -66,8 +66,13 @@ namespace AssemblyCSharp.Tests
             Assert.Equal("K0+260", icons.Find("BridgePrefab/TextPileT/TextPile").GetComponent<Text>().text);
             Assert.Equal(new[] { "二号隧道进口至出口段", "一号大桥", "路基一段" },
                 names.Cast<Transform>().Select(t => t.GetChild(0).GetComponent<Text>().text));
+            // The photo panel is hidden until a place is clicked, then shows its title and photo.
+            Transform place = Find("Canvas").Find("PlaceFullScreen");
+            Assert.False(place.gameObject.activeSelf);
             icons.Find("PlaceImage/Button").GetComponent<Button>().onClick.Invoke();
-            Assert.Equal("一号拌和站", Find("Canvas/PlaceFullScreen/Title/Text").GetComponent<Text>().text);
+            Assert.True(place.gameObject.activeSelf);
+            Assert.Equal("一号拌和站", place.Find("Title/Text").GetComponent<Text>().text);
+            Assert.NotNull(place.Find("Image").GetComponent<Image>().sprite);
 
             // Streaming: the cells within two of the focus are loaded, the far ones not.
             Transform road = Find("CONFIG/Model/Road");
