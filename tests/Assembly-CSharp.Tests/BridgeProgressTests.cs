@@ -209,6 +209,9 @@ namespace AssemblyCSharp.Tests
             m_Canvas.Find("rili/Calendar").GetChild(10).GetComponent<Button>().onClick.Invoke();
             Assert.True(Engine.RunUntil(() => Text("sd_perent_num") == "25%"));
             Assert.Contains("GET progress.example/ProgressCompare_pc_v1?uid=1&cid=4&pid=0" + period, web.Requests);
+            // One press after the pick opens the calendar again.
+            Click("rili/PickButton");
+            Assert.True(m_Canvas.Find("rili/Calendar").gameObject.activeSelf);
             Assert.Empty(Errors);
         }
     }

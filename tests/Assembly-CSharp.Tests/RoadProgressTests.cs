@@ -160,6 +160,9 @@ namespace AssemblyCSharp.Tests
                 rili.Find("Calendar").GetChild(10).GetComponent<Button>().onClick.Invoke();
                 Assert.False(rili.Find("Calendar").gameObject.activeSelf);
                 Assert.Equal(new CalendarData().Days(DateTime.Today)[10].ToString("yyyy-MM-dd"), rili.Find("DatePicker").GetComponent<Text>().text);
+                // One press after the pick opens the calendar again.
+                rili.Find("PickButton").GetComponent<Button>().onClick.Invoke();
+                Assert.True(rili.Find("Calendar").gameObject.activeSelf);
 
                 // Both kinds of work: the combined model, where done fill parts get the x-ray shader.
                 Assert.True(Engine.RunUntil(() => Text("UI_RoadProg/Text_TotalLength") == "1500米"));

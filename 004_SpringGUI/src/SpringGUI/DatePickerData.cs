@@ -152,6 +152,7 @@ namespace SpringGUI
                         }
                         if (index_num >= 2)
                         {
+                            state_calendar_click = true;
 
                             string new_url1 = cander1.text;
                             string new_url2 = cander2.text;

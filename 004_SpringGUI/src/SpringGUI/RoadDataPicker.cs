@@ -138,6 +138,7 @@ namespace SpringGUI
                         }
                         if (index_num >= 2)
                         {
+                            state_calendar_click = true;
 
                             // From the second pass on, the period comes from the startTime and
                             // endTime texts, not the picked DateTime.
