@@ -24,9 +24,11 @@ namespace AssemblyCSharp.Tests
         static string V(float x, float y = 0, float z = 0) { return "{'x':" + x + ",'y':" + y + ",'z':" + z + "}"; }
 
         // A road config: root at (5,0,0) turned 180°, one span holding the objects, one group with one point.
-        static string SceneConfig(params string[] objects)
+        static string SceneConfig(params string[] objects) { return SceneConfig(180, 1, objects); }
+
+        static string SceneConfig(float turn, float scale, params string[] objects)
         {
-            return ("{'modelRoot':'Models','rootPosition':" + V(5) + ",'rootRotation':" + V(0, 180) + ",'rootScale':" + V(1, 1, 1)
+            return ("{'modelRoot':'Models','rootPosition':" + V(5) + ",'rootRotation':" + V(0, turn) + ",'rootScale':" + V(scale, scale, scale)
                 + ",'arraySceneObjectRootData':[{'objName':'Span','position':" + V(0) + ",'rotation':" + V(0) + ",'scale':" + V(1, 1, 1)
                 + ",'arraySceneObjectData':[" + string.Join(",", objects) + "]}],'arrayPointDataGroup':[{'pointRootName':'Piles','pointRootPosition':"
                 + V(0, 0, 3) + ",'pointRootRotation':" + V(0) + ",'arrayPointData':[{'name':'K1','position':" + V(1) + ",'createL':true,'createR':false}]}]}").Replace('\'', '"');
@@ -236,6 +238,30 @@ namespace AssemblyCSharp.Tests
                 Assert.Empty(UnityEngine.Object.FindObjectsOfType<XAutoUnload>());
                 Assert.True(streaming.bIsLoading);
                 Assert.Empty(Errors);
+            }
+        }
+
+        [Fact]
+        public void AnUnturnedRootIsPlacedAndScaledAndADisposedObjectLoadsAgainWhenShown()
+        {
+            using (var web = StartRemote(null, "road1.json", SceneConfig(0, 2, SceneObject("Pier", 0))))
+            {
+                var streaming = new GameObject("Streaming").AddComponent<DynamicSceneManager>();
+                DynamicSceneObject[] created = null;
+                streaming.Initialize(new[] { "Road1" }, objects => created = objects);
+                Assert.True(Engine.RunUntil(() => created != null));
+                var root = GameObject.Find("Road1").transform;
+                Assert.Equal(new Vector3(5, 0, 0), root.position);
+                Assert.Equal(new Vector3(2, 2, 2), root.localScale);
+
+                var pier = Streamed("Pier");
+                pier.Visible = true;
+                Assert.True(Engine.RunUntil(() => HasModel("Pier")));
+                pier.Dispose();
+                Assert.False(HasModel("Pier"));
+                pier.Initialize("Pier");
+                pier.Visible = true;
+                Assert.True(Engine.RunUntil(() => HasModel("Pier")));
             }
         }
 

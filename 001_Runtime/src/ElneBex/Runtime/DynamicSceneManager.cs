@@ -364,13 +364,13 @@ namespace ElneBex.Runtime {
                 m_DicRootV02.Add(arrayPath, rootObj);
                 Transform tempRootTrans = rootObj.transform;
                 //判断是否有变换属性
-                if (objConfig.rootRotation != Vector3.zero && tempRootTrans.position != objConfig.rootPosition) {
+                if (objConfig.rootPosition != Vector3.zero && tempRootTrans.position != objConfig.rootPosition) {
                     tempRootTrans.position = objConfig.rootPosition;
                 }
                 if (objConfig.rootRotation != Vector3.zero && tempRootTrans.eulerAngles != objConfig.rootRotation) {
                     tempRootTrans.eulerAngles = objConfig.rootRotation;
                 }
-                if (objConfig.rootRotation != Vector3.zero && tempRootTrans.localScale != objConfig.rootScale) {
+                if (objConfig.rootScale != Vector3.zero && tempRootTrans.localScale != objConfig.rootScale) {
                     tempRootTrans.localScale = objConfig.rootScale;
                 }
                 //创建场景模型根节点，方便同时旋转

@@ -70,12 +70,13 @@ namespace ElneBex.Runtime
         }
 
         /// <summary>
-        /// Unloads or cancels any model first, then drops the name and callbacks so later loads
-        /// have no asset and no listeners.
+        /// Unloads or cancels any model first and hides the object, then drops the name and
+        /// callbacks so later loads have no asset and no listeners.
         /// </summary>
         public void Dispose()
         {
             Trigger_OnExit();
+            m_Visible = false;
             m_AssetName = null;
             OnLoaded = null;
             OnUnloaded = null;

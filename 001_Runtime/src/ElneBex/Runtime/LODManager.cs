@@ -94,8 +94,7 @@ namespace ElneBex.Runtime
             //根据MaxRange 由小->大 排序
             System.Array.Sort(arrayLODData, (a, b) =>
             {
-                // Never returns 0, so equal maxRange values have no fixed order.
-                return (a.maxRange < b.maxRange) ? -1 : 1;
+                return a.maxRange.CompareTo(b.maxRange);
             });
 
             for (int i = 0; i < arrayLODData.Length; i++)
