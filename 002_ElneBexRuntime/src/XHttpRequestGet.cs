@@ -29,9 +29,8 @@ namespace ElneBex.Runtime
                         var info = fieldInfos[i];
                         m_StringBuilder.Append(info.Name);
                         m_StringBuilder.Append("=");
-                        // Values are appended with their plain text form and no URL escaping; a
-                        // null value appends nothing.
-                        m_StringBuilder.Append(info.GetValue(dataObj));
+                        // Values are appended URL-escaped; a null value appends nothing.
+                        m_StringBuilder.Append(Uri.EscapeDataString(Convert.ToString(info.GetValue(dataObj))));
                         if (i < length - 1)
                         {
                             m_StringBuilder.Append("&");

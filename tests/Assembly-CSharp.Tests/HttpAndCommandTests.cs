@@ -17,6 +17,11 @@ namespace AssemblyCSharp.Tests
             public string cid = "7";
         }
 
+        public class Words
+        {
+            public string name = "A&B=C 隧道";
+        }
+
         public class Payload
         {
             public int x = 3;
@@ -42,9 +47,12 @@ namespace AssemblyCSharp.Tests
                 manager.Post("https://svc.example/api/save", new Query(), replies.Add, e => replies.Add("fail " + e));
                 manager.Post("https://svc.example/api/save", new Query(), replies.Add, e => replies.Add("fail " + e), false);
 
-                Assert.True(Engine.RunUntil(() => replies.Count == 3));
-                Assert.Equal(new[] { "[1,2]", "saved", "saved" }, replies.OrderBy(r => r).ToArray());
+                manager.Get("https://svc.example/api/list", new Words(), replies.Add, e => replies.Add("fail " + e));
+
+                Assert.True(Engine.RunUntil(() => replies.Count == 4));
+                Assert.Equal(new[] { "[1,2]", "[1,2]", "saved", "saved" }, replies.OrderBy(r => r).ToArray());
                 Assert.Contains("GET svc.example/api/list?uid=1&cid=7", web.Requests);
+                Assert.Contains("GET svc.example/api/list?name=A%26B%3DC%20%E9%9A%A7%E9%81%93", web.Requests);
                 Assert.Contains("{\"uid\":1,\"cid\":\"7\"}", web.Bodies);
                 Assert.Contains("uid=1&cid=7", web.Bodies);
                 Assert.Empty(Errors);
