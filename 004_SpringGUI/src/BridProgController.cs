@@ -792,7 +792,7 @@ public class BridProgController : SingletonScript<BridProgController>
             foreach (Transform bridNode in bridsRoot)
             {
                 span = bridNode.GetChild(spanIdx);
-                for (int i = 0; i < list.Length; i++)
+                for (int i = 0; list != null && i < list.Length; i++)
                 {
                     cons = span.Find(consName + "：" + list[i].bh);
                     if (cons != null)
