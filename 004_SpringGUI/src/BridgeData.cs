@@ -228,7 +228,7 @@ public class BridgeData : IDataCache
         }
         
         terrinPlane.SetActive(isOn);
-        GameObject.Find("TotalCanvas/Toggle/On").gameObject.SetActive(isOn);
-        GameObject.Find("TotalCanvas/Toggle/Off").gameObject.SetActive(!isOn);
+        transform.Find("Toggle/On").gameObject.SetActive(isOn);
+        transform.Find("Toggle/Off").gameObject.SetActive(!isOn);
     }
 }

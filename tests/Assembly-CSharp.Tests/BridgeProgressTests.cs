@@ -162,6 +162,15 @@ namespace AssemblyCSharp.Tests
                 Assert.Equal(Tuple.Create("Legacy Shaders/Diffuse", grey), Tuple.Create(material.shader.name, material.color));
             foreach (Material material in new[] { "桩基", "盖梁" }.Select(p => MaterialOf(Part(p))))
                 Assert.Equal(Tuple.Create("Legacy Shaders/Transparent/Diffuse", new Color(1, 1, 1, 0.4f)), Tuple.Create(material.shader.name, material.color));
+
+            // The terrain toggle hides the plane and swaps its On/Off labels, the hidden one included.
+            GameObject plane = GameObject.Find("MD/TerrinPlane"), on = At(m_Canvas, "Toggle/On"), off = At(m_Canvas, "Toggle/Off");
+            off.SetActive(false);
+            foreach (bool isOn in new[] { false, true })
+            {
+                m_Canvas.Find("Toggle").GetComponent<Toggle>().isOn = isOn;
+                Assert.Equal(new[] { isOn, isOn, !isOn }, new[] { plane, on, off }.Select(o => o.activeSelf));
+            }
             Assert.Empty(Errors);
         }
 
