@@ -30,8 +30,8 @@ public class BridgeChooseClick : IDataCache
     void Start()
     {
         state = true;
-        // NUM is set only after the bridge list response is non-empty. If Start runs earlier, it
-        // uses whatever count was left from before.
+        // NUM is set when the bridge list response arrives. If Start runs earlier, it uses
+        // whatever count was left from before.
         Num = BridgeData.NUM;
         parent = this.gameObject;
         BridgeCid = PlayerPrefs.GetInt("CID");

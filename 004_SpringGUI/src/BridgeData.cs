@@ -22,8 +22,7 @@ public class BridgeData : IDataCache
     public static string uid = string.Empty;
     public static string pid = string.Empty;
     /// <summary>
-    /// This is assigned only when the list is non-empty. An empty list or a false state keeps the
-    /// previous count.
+    /// Reset with the lists on each bridge list reply, then set to the length of a non-empty list.
     /// </summary>
     public static int NUM = 0;//用于判断工程数量是否为0
     public static string StartDay;
@@ -103,6 +102,7 @@ public class BridgeData : IDataCache
     {
         BridgeName.Clear();
         BridgeID.Clear();
+        NUM = 0;
         ConsIdListMd dataMd = JsonUtility.FromJson<ConsIdListMd>(dataStr);
         if (dataMd.state)
         {

@@ -199,6 +199,21 @@ namespace AssemblyCSharp.Tests
         }
 
         [Fact]
+        public void AnEmptyBridgeListAfterAFullOneLeavesTheListEmpty()
+        {
+            using var web = new WebServer();
+            StartScreen(web, Model);
+            Assert.True(Engine.RunUntil(() => Text("Title") == "大\n桥\n(左幅)"));
+            web.Serve("pm.project.example/ChildProjectType", "{\"state\":true,\"ext\":{\"list\":{\"ql\":[]}}}");
+            m_Canvas = null;
+            SceneManager.LoadScene("BIMqiao");
+            Assert.True(Engine.RunUntil(() => m_Canvas != null && BridgeData.BridgeName.Count == 0));
+            Click("InformationShow/All/menu");
+            Engine.Frame();
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void PickingABridgeOrADayRequestsItsProgressAndRebuilds()
         {
             using var web = new WebServer();
