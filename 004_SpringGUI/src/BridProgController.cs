@@ -741,14 +741,14 @@ public class BridProgController : SingletonScript<BridProgController>
             foreach (Transform bridNode in bridsRoot)
             {
                 span = bridNode.GetChild(spanIdx);
-                // Every object in the scene whose name starts with consName is collected, not only
-                // those in this span. Progress entries are then paired with these objects by
-                // position in that order.
-                foreach (GameObject item in GameObject.FindObjectsOfType(typeof(GameObject)))
+                actualData.Clear();
+                // The parts of this span whose name starts with consName are collected. Progress
+                // entries are then paired with these parts by position in child order.
+                foreach (Transform item in span)
                 {
                     if (item.name.StartsWith(consName))
                     {
-                        actualData.Add(item.transform);
+                        actualData.Add(item);
                     }
                 }
 

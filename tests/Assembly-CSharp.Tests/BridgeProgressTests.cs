@@ -17,9 +17,10 @@ namespace AssemblyCSharp.Tests
         const string Progress = "pm.project.example/ProgressCompare_pc_v1";
         const string PartProgress = "pm.galbenor.com/CurrentProgress_v1";
         // One span with one part of each kind, then the bridge's end.
-        const string Model = "{\"brids\":[{\"length\":150,\"spans\":[{\"leftLength\":0,\"terrinHeight\":12,\"rowCount\":1,\"tbeamLength\":[{\"localLength\":30}]," +
+        const string Bridge = "{\"length\":150,\"spans\":[{\"leftLength\":0,\"terrinHeight\":12,\"rowCount\":1,\"tbeamLength\":[{\"localLength\":30}]," +
             "\"piers\":[{\"localHeight\":12,\"width\":2}],\"slenderBeams\":[{\"height\":6}],\"foundations\":[{\"height\":12}],\"capBeams\":[{}],\"cushionCaps\":[{}]}," +
-            "{\"leftLength\":150,\"terrinHeight\":6,\"rowCount\":1}]}]}";
+            "{\"leftLength\":150,\"terrinHeight\":6,\"rowCount\":1}]}";
+        const string Model = "{\"brids\":[" + Bridge + "]}";
         static readonly string[] Parts = { "T1", "Pier", "SlenderBeam", "Foundation", "bentCap", "CushionCap", "BulkHead2", "Terrin", "TerrinPlane" };
         static readonly string[] Rows = { "sd", "xd", "yg", "ec" };
         Transform m_Canvas, m_Bridges, m_WebPanel;
@@ -196,6 +197,17 @@ namespace AssemblyCSharp.Tests
             float[] left = { 0.5f, 40.47f, 80.47f, 120.41f, 160.35f, 200.35f, 240.35f, 280.32f };
             Assert.Equal(left.Select(l => Round(l / 15)), Terrain("xPosList").Take(8));
             Assert.Equal(Round(280.82f / 15 * 1.1f), Round(m_Orbit.rangeX.x));
+        }
+
+        [Fact]
+        public void EachBridgeOfTheModelIsColouredByItsOwnParts()
+        {
+            using var web = new WebServer();
+            StartScreen(web, "{\"brids\":[" + Bridge + "," + Bridge + "]}");
+            Assert.True(Engine.RunUntil(() => m_Bridges.childCount == 2 && Coloured(web, 3)));
+            string[] Colours(int bridge) => m_Bridges.GetChild(bridge).GetChild(0).Cast<Transform>().Select(p => p.name.Split('：')[0] + MaterialOf(p).color).OrderBy(c => c).ToArray();
+            Assert.Equal(Colours(0), Colours(1));
+            Assert.Empty(Errors);
         }
 
         [Fact]
