@@ -97,7 +97,7 @@ public class BridgeChooseClick : IDataCache
                 string stime2 = Convert_date_format(day2.text);
 
                 RequestMd dataModel=new RequestMd{
-                    uid = 1,
+                    uid = PlayerPrefs.GetInt("UID"),
                        cid=BridgeCid,
                        begintime = day1.text,
                        endtime = day2.text,

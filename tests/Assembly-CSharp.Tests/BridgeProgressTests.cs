@@ -245,7 +245,7 @@ namespace AssemblyCSharp.Tests
             Assert.Equal("小\n桥", Text("Title"));
             Assert.True(Engine.RunUntil(() => first == null && m_Bridges.childCount == 1 && Round(m_Orbit.rangeX.x) == 22 && Coloured(web, 4)), string.Join("\n", Errors));
             string period = "&begintime=" + Text("rili/Start") + "&endtime=" + Text("rili/End") + "&type=2";
-            Assert.Contains("GET " + Progress + "?uid=1&cid=4&pid=0" + period, web.Requests);
+            Assert.Contains("GET " + Progress + "?uid=7&cid=4&pid=0" + period, web.Requests);
             Assert.Equal("50%", Text("ec_perent_num"));
             Assert.Equal("总长度:300米", m_WebPanel.Find("totalLenght").GetComponent<Text>().text);
             Assert.False(content.gameObject.activeInHierarchy);
@@ -255,7 +255,7 @@ namespace AssemblyCSharp.Tests
             Click("rili/PickButton");
             m_Canvas.Find("rili/Calendar").GetChild(10).GetComponent<Button>().onClick.Invoke();
             Assert.True(Engine.RunUntil(() => Text("sd_perent_num") == "25%"));
-            Assert.Contains("GET progress.example/ProgressCompare_pc_v1?uid=1&cid=4&pid=0" + period, web.Requests);
+            Assert.Contains("GET progress.example/ProgressCompare_pc_v1?uid=7&cid=4&pid=0" + period, web.Requests);
             // One press after the pick opens the calendar again.
             Click("rili/PickButton");
             Assert.True(m_Canvas.Find("rili/Calendar").gameObject.activeSelf);

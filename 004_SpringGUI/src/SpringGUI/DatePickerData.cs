@@ -163,7 +163,7 @@ namespace SpringGUI
                             {
                                 RequestMd requestMd = new RequestMd()
                                 {
-                                    uid = 1,
+                                    uid = PlayerPrefs.GetInt("UID"),
                                     cid = BridgeChooseClick.BridgeCid,
                                     begintime = new_url1,
                                     endtime = new_url2,
@@ -177,7 +177,7 @@ namespace SpringGUI
                             {
                                 RequestMd requestMd = new RequestMd()
                                 {
-                                    uid = 1,
+                                    uid = PlayerPrefs.GetInt("UID"),
                                     cid = PlayerPrefs.GetInt("CID"),
                                     begintime = new_url1,
                                     endtime = new_url2,
