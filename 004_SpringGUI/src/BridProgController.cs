@@ -592,9 +592,9 @@ public class BridProgController : SingletonScript<BridProgController>
                         go.transform.SetParent(spanNode.transform);
                         go.transform.GetChild(0).gameObject.layer = 8;
                         xPos = spanInfo.leftLength * lenRate + m_xDelta * 0.15f;
-                        // The letter suffix here uses the row loop variable, while temp is the
-                        // copy taken when the load was queued.
-                        if (spanInfo.foundations.Length > 1) { go.transform.name = "桩基：" + index + (char)(97 + j) + "-" + (temp + idx); } else { go.transform.name = "桩基：" + index + "-" + (temp + idx); }
+                        // The letter suffix uses temp, the row copied when the load was queued;
+                        // the loop variable has moved on by the time this runs.
+                        if (spanInfo.foundations.Length > 1) { go.transform.name = "桩基：" + index + (char)(97 + temp) + "-" + (temp + idx); } else { go.transform.name = "桩基：" + index + "-" + (temp + idx); }
                         go.transform.localScale = new Vector3(foundation.width, foundation.localHeight * heiRate, foundation.width);
                         zPos = spanInfo.rowCount > 1 ? ((float)temp / (spanInfo.rowCount - 1)) * 2 - 1 : 0;
                         go.transform.localPosition = new Vector3(xPos, -foundation.height * heiRate, zPos);
