@@ -277,6 +277,7 @@ public class BridProgController : SingletonScript<BridProgController>
         {
             data = www.text;
         }
+        www.Dispose();
         if (backFun != null)
         {
             backFun(data, endTime, isSetProg);
