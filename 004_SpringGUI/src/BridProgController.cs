@@ -788,8 +788,8 @@ public class BridProgController : SingletonScript<BridProgController>
         }
         else
         {
-            // With no progress entries for this type, every part in the span is shown as
-            // unfinished.
+            // With no progress entries for this type, every part of this type in the span is
+            // shown as unfinished.
             foreach (Transform bridNode in bridsRoot)
             {
                 span = bridNode.GetChild(spanIdx);
@@ -804,7 +804,10 @@ public class BridProgController : SingletonScript<BridProgController>
 
                 foreach (Transform item in span)
                 {
-                    SetConsState(item, false);
+                    if (item.name.StartsWith(consName))
+                    {
+                        SetConsState(item, false);
+                    }
                 }
             }
         }

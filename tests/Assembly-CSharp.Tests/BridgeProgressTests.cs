@@ -180,9 +180,9 @@ namespace AssemblyCSharp.Tests
         {
             using var web = new WebServer();
             StartScreen(web, Model);
-            web.Serve(PartProgress, "{\"ext\":{\"list\":[{\"zj\":[{\"state\":0}],\"dz\":[{\"state\":1}],\"gl\":[{\"state\":0}],\"jl\":[{\"state\":1}]}]}}");
+            web.Serve(PartProgress, "{\"ext\":{\"list\":[{\"zj\":[{\"state\":0}],\"dz\":[{\"state\":1}],\"gl\":[],\"jl\":[{\"state\":1}]}]}}");
             Assert.True(Engine.RunUntil(() => Coloured(web, 3)), string.Join("\n", Errors));
-            Assert.Equal(new[] { 0.4f, 1, 1 }, new[] { "承台", "墩柱", "架梁" }.Select(p => MaterialOf(Part(p)).color.a));
+            Assert.Equal(new[] { 0.4f, 0.4f, 1, 1 }, new[] { "承台", "盖梁", "墩柱", "架梁" }.Select(p => MaterialOf(Part(p)).color.a));
             Assert.Empty(Errors);
         }
 
