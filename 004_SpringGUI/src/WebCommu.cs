@@ -252,11 +252,13 @@ public class WebCommu : SingletonScript<WebCommu>
     /// </summary>
     public void LoadAsset(string configName)
     {
-        // The scene load completes on a later frame. The calls below use the controllers cached by
-        // Init.
+        // The scene load completes on a later frame; the new scene's UIController.Start calls Init
+        // and then LoadAsset with ConfigName. The calls below use the controllers cached by Init.
         if (SceneManager.GetActiveScene().name != "BIM")
         {
             SceneManager.LoadSceneAsync("BIM");
+            ConfigName = configName;
+            return;
         }
         PlayerPrefs.SetInt("PID", pid);
         mainController.ArrayConfigName = configName;

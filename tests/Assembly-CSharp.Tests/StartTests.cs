@@ -95,6 +95,18 @@ namespace AssemblyCSharp.Tests
         }
 
         [Fact]
+        public void LoadRoadFromTheForecastSceneReturnsToBimWithTheRoad()
+        {
+            using var web = new WebServer { Folder = WebServer.StubsWww };
+            StartWeb();
+            Page("100");
+            Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "GeoForecast"));
+            Page("1#@CONFIG");
+            Assert.True(Engine.RunUntil(() => GameObject.Find("CONFIG") != null, 5));
+            Assert.Empty(Errors);
+        }
+
+        [Fact]
         public void ScreenSizeSetsBothFieldsOfViewAndIdsAreStored()
         {
             using var web = new WebServer { Folder = WebServer.StubsWww };
