@@ -280,13 +280,13 @@ public class WebCommu : SingletonScript<WebCommu>
         ClearChildren(GameObject.Find("Canvas/ScrollView/NameList/Viewport/Content"));
     }
     /// <summary>
-    /// Expects "uid,pid", e.g. "7,12". The locals shadow the static uid and pid, which stay
-    /// unchanged.
+    /// Expects "uid,pid", e.g. "7,12". The static uid and pid are set too, so LoadAsset stores
+    /// this pid.
     /// </summary>
     private void SetUidAndPid(string value)
     {
-        int uid = int.Parse(value.Split(',')[0]);
-        int pid = int.Parse(value.Split(',')[1]);
+        uid = int.Parse(value.Split(',')[0]);
+        pid = int.Parse(value.Split(',')[1]);
         PlayerPrefs.SetInt("PID", pid);
         PlayerPrefs.SetInt("UID", uid);
     }

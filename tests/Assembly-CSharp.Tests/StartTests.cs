@@ -119,6 +119,8 @@ namespace AssemblyCSharp.Tests
             Page("4#@7,12");
             Assert.Equal(7, PlayerPrefs.GetInt("UID"));
             Assert.Equal(12, PlayerPrefs.GetInt("PID"));
+            Page("1#@CONFIG"); // keeps that project id
+            Assert.Equal(12, PlayerPrefs.GetInt("PID"));
             Assert.Empty(Errors);
         }
     }
