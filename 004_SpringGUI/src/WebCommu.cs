@@ -306,12 +306,13 @@ public class WebCommu : SingletonScript<WebCommu>
         {
             return;
         }
-        // 1920,1080 gives 1080/1920/0.5625 = 1.0, so fov is 60. 1080,1920 gives about 3.16, so fov
-        // is about 189.6.
+        // The ratio to 16:9 scales the tangent of the half angle, so every screen sees the width
+        // that 16:9 sees at fov 60. 1920,1080 gives 1080/1920/0.5625 = 1.0, so fov is 60.
+        // 1080,1920 gives about 3.16, so fov is about 122.6.
         fieldOfView = (float)y / (float)x / 0.5625f;
         Screen.SetResolution(x, y, false);
 
-        float fov = (float)fieldOfView * 60;
+        float fov = 2 * Mathf.Atan(Mathf.Tan(30 * Mathf.Deg2Rad) * fieldOfView) * Mathf.Rad2Deg;
         Camera.main.fieldOfView = fov;
         // The UICamera child gets the same fov so UI overlays stay aligned with the scene.
         Camera.main.transform.Find("UICamera").GetComponent<Camera>().fieldOfView = fov;

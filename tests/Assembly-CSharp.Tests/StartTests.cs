@@ -112,9 +112,9 @@ namespace AssemblyCSharp.Tests
             using var web = new WebServer { Folder = WebServer.StubsWww };
             StartWeb();
             Page("3#@1080,1920");
-            float fov = 1920f / 1080f / 0.5625f * 60;
-            Assert.Equal(fov, Camera.main.fieldOfView, 3);
-            Assert.Equal(fov, Find("Main Camera/UICamera").GetComponent<Camera>().fieldOfView, 3);
+            float fov = 122.55f; // a portrait screen sees the width of 16:9 at 60 degrees
+            Assert.Equal(fov, Camera.main.fieldOfView, 2);
+            Assert.Equal(fov, Find("Main Camera/UICamera").GetComponent<Camera>().fieldOfView, 2);
 
             Page("4#@7,12");
             Assert.Equal(7, PlayerPrefs.GetInt("UID"));
