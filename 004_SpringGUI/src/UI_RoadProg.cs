@@ -142,8 +142,8 @@ public class UI_RoadProg : MonoBehaviour
         panel.GetChild(0).Find("circle/circleProcessBar/Text").GetComponent<Text>().text =
             System.Math.Round(data.ext.currentExcavation / data.ext.totalExcavation * 100, 2) + "%";
 
-        panel.GetChild(0).Find("plan").GetComponent<Text>().text = data.ext.currentExcavation.ToString();
-        panel.GetChild(0).Find("actual").GetComponent<Text>().text = data.ext.totalExcavation.ToString();
+        panel.GetChild(0).Find("plan").GetComponent<Text>().text = data.ext.totalExcavation.ToString();
+        panel.GetChild(0).Find("actual").GetComponent<Text>().text = data.ext.currentExcavation.ToString();
 
 
         panel.GetChild(1).Find("circle/circleProcessBar").GetComponent<Image>().fillAmount =
@@ -151,8 +151,8 @@ public class UI_RoadProg : MonoBehaviour
         panel.GetChild(1).Find("circle/circleProcessBar/Text").GetComponent<Text>().text =
             System.Math.Round(data.ext.currentFill / data.ext.totalFill * 100, 2) + "%";
 
-        panel.GetChild(1).Find("plan").GetComponent<Text>().text = data.ext.currentFill.ToString();
-        panel.GetChild(1).Find("actual").GetComponent<Text>().text = data.ext.totalFill.ToString();
+        panel.GetChild(1).Find("plan").GetComponent<Text>().text = data.ext.totalFill.ToString();
+        panel.GetChild(1).Find("actual").GetComponent<Text>().text = data.ext.currentFill.ToString();
 
     }
 

@@ -125,9 +125,10 @@ namespace AssemblyCSharp.Tests
                 Assert.Equal("路基", Text("InformationShow/All/menu/Name"));
                 Assert.Equal("35%", Text("InformationShow/All/Panel/CutItem/circle/circleProcessBar/Text"));
                 Assert.Equal(0.35f, m_Canvas.Find("InformationShow/All/Panel/CutItem/circle/circleProcessBar").GetComponent<Image>().fillAmount);
-                Assert.Equal("140", Text("InformationShow/All/Panel/CutItem/plan"));
-                Assert.Equal("400", Text("InformationShow/All/Panel/CutItem/actual"));
+                Assert.Equal("400", Text("InformationShow/All/Panel/CutItem/plan"));
+                Assert.Equal("140", Text("InformationShow/All/Panel/CutItem/actual"));
                 Assert.Equal("30%", Text("InformationShow/All/Panel/FillItem/circle/circleProcessBar/Text"));
+                Assert.Equal("60", Text("InformationShow/All/Panel/FillItem/actual"));
                 Assert.Equal("2024-01-01", Text("InformationShow/All/rili/Text_StartDate"));
                 Assert.Equal(DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd"), Text("InformationShow/All/rili/Text_EndDate"));
                 Assert.Equal(new[] { "路基一标", "路基二标" }, content.Cast<Transform>().Select(r => r.Find("Name").GetComponent<Text>().text));
