@@ -4,6 +4,7 @@ using UnityEngine;
 using DG.Tweening;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
+using ElneBex.Runtime;
 
 /// <summary>
 /// 总进度界面
@@ -35,6 +36,7 @@ public class UI_RoadProg : MonoBehaviour
 
 
     private RoadProgData m_Data;
+    private const string RoadDataUrl = "https://progress.example/GetRoadData";
 
 
     void Start()
@@ -247,9 +249,12 @@ public class UI_RoadProg : MonoBehaviour
                 go.GetComponent<Button>().onClick.AddListener(() =>
                 {
                     ProList(Button_List.transform.Find("ImageBG").gameObject);
-                    // Every row loads the model for the same data passed in, not for the row's own
-                    // id.
-                    GameObject.Find("RoadProgController").GetComponent<RoadProgController>().LoadModel(data);//添加模型
+                    // The row's id becomes the stored CID, so the date picker asks for this project
+                    // too; its data is requested for the shown period.
+                    PlayerPrefs.SetInt("CID", item.id);
+                    RequestMd requestMd = new RequestMd() { uid = PlayerPrefs.GetInt("UID"), cid = item.id, begintime = Text_StartDate.text, endtime = Text_EndDate.text };
+                    XHttpManager.Instance.Get(RoadDataUrl, requestMd, dataStr =>
+                        GameObject.Find("RoadProgController").GetComponent<RoadProgController>().LoadModel(JsonUtility.FromJson<RoadProgData>(dataStr)), requestMd.RequestFailded);//添加模型
 
                 });
 

@@ -102,7 +102,7 @@ namespace AssemblyCSharp.Tests
         }
 
         [Fact]
-        public void RoadReplyLoadsModelOfItsTypeFillsPanelAndListRowsReloadIt()
+        public void RoadReplyLoadsModelOfItsTypeFillsPanelAndListRowsLoadTheirProject()
         {
             using (var web = new WebServer())
             {
@@ -134,12 +134,14 @@ namespace AssemblyCSharp.Tests
                 Assert.Equal(new[] { "路基一标", "路基二标" }, content.Cast<Transform>().Select(r => r.Find("Name").GetComponent<Text>().text));
                 Assert.Equal("4", content.GetChild(1).Find("Cid").GetComponent<Text>().text);
 
-                // The headings button opens the detail panel; a row closes the list and reloads the model.
+                // The headings button opens the detail panel; a row closes the list and loads its project.
                 m_Canvas.Find("headings").GetComponent<Button>().onClick.Invoke();
                 Assert.True(m_Canvas.Find("InformationShow").gameObject.activeSelf);
+                web.Serve("progress.example/GetRoadData", Road(1, "路基二标", 1200, 500));
                 content.GetChild(1).GetComponent<Button>().onClick.Invoke();
                 Assert.False(m_Canvas.Find("InformationShow/All/menu/ImageBG/Scroll View").gameObject.activeSelf);
-                Assert.True(Engine.RunUntil(() => model == null && LoadedModel() != null));
+                Assert.True(Engine.RunUntil(() => model == null && LoadedModel() != null && Text("InformationShow/All/menu/Name") == "路基二标"));
+                Assert.Contains(web.Requests, r => r.StartsWith("GET progress.example/GetRoadData?uid=7&cid=4&"));
                 Assert.Empty(Errors);
             }
         }
