@@ -48,12 +48,14 @@ public class AppU3DCommu : MonoBehaviour {
         else if (UnityEngine.Input.touchCount > 0)
         {
             // On touch devices only Began, Ended and Canceled phases pass; moves and stationary
-            // frames are filtered.
-            if (UnityEngine.Input.GetTouch(fingerIndex).phase == TouchPhase.Began ||
-                        UnityEngine.Input.GetTouch(fingerIndex).phase == TouchPhase.Ended)
+            // frames are filtered. fingerIndex is the touch's fingerId, not its place among the
+            // touches, which shifts when an earlier finger lifts.
+            Touch touch = Array.Find(UnityEngine.Input.touches, t => t.fingerId == fingerIndex);
+            if (touch.phase == TouchPhase.Began ||
+                        touch.phase == TouchPhase.Ended)
                 m_bShouldProcessTouch = true;
             else
-                m_bShouldProcessTouch = UnityEngine.Input.GetTouch(fingerIndex).phase == TouchPhase.Canceled;
+                m_bShouldProcessTouch = touch.phase == TouchPhase.Canceled;
         }
         //PC上鼠标输入
         else

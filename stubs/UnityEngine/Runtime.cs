@@ -89,6 +89,7 @@ namespace UnityEngine
 
     public struct Touch
     {
+        public int fingerId;
         public Vector2 position;
         public TouchPhase phase;
     }
@@ -101,9 +102,10 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
-        public static int touchCount { get { return 0; } }
+        public static Touch[] touches { get; set; } = new Touch[0];
+        public static int touchCount { get { return touches.Length; } }
 
-        public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
+        public static Touch GetTouch(int index) { if (index < 0 || index >= touchCount) throw new ArgumentException("Index out of bounds."); return touches[index]; }
         public static bool GetMouseButtonDown(int button) { return false; }
         public static bool GetMouseButtonUp(int button) { return false; }
         public static bool GetKeyUp(KeyCode key) { return s_KeysUp.Contains(key); }
@@ -122,6 +124,7 @@ namespace UnityEngine
             s_NextKeysUp.Clear();
             s_KeysUp.Clear();
             mousePosition = Vector3.zero;
+            touches = new Touch[0];
         }
     }
 

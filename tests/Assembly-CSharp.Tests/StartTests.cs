@@ -37,6 +37,9 @@ namespace AssemblyCSharp.Tests
             Assert.NotNull(Find("Canvas/ScrollView").Find("NameList/Viewport/Content"));
             Assert.Contains("ExternalCall _ReadyBackFun(ok)", Output);
             Assert.Equal(1, PlayerPrefs.GetInt("UID"));
+            // Finger 0 lifted: finger 1, the only touch left, is found by its id.
+            Input.touches = new[] { new Touch { fingerId = 1, phase = TouchPhase.Ended } };
+            Assert.True(FingerGestures.GlobalTouchFilter(1, Vector2.zero));
             Assert.Empty(Errors);
         }
 
