@@ -90,17 +90,17 @@ public class ImgLoad : MonoBehaviour
     IEnumerator TryLoadImg(string url, Action<Texture2D> OnLoadSuccess = null, Action<string> OnLoadFailded = null, int Re_requestCount = 3)
     {
         Coroutine getTextureCor = null;
+        isSuccess = false;
 
         // Each attempt waits for its request plus one second; the loop stops at the first success.
+        // Only the last attempt gets the failure callback, so a failure is reported once.
         for (int i = 0; i < Re_requestCount; i++)
         {
-            getTextureCor = StartCoroutine(GetTextureCor(url, OnLoadSuccess, OnLoadFailded));
+            getTextureCor = StartCoroutine(GetTextureCor(url, OnLoadSuccess, i == Re_requestCount - 1 ? OnLoadFailded : null));
 
             yield return getTextureCor;
 
             yield return new WaitForSeconds(1);
-            // isSuccess is never reset, so once one load succeeds, later calls on this component
-            // stop after their first attempt.
             if (!isSuccess)
             {
                 StopCoroutine(getTextureCor);
@@ -119,9 +119,10 @@ public class ImgLoad : MonoBehaviour
         if (www.error != null)
         {
             Debug.LogError("Request Error!!");
-            // The failure callback runs on every failed attempt, so with three attempts it may
-            // fire up to three times.
-            OnLoadFailded.Invoke(www.error);
+            if (OnLoadFailded != null)
+            {
+                OnLoadFailded.Invoke(www.error);
+            }
 
             yield break;
         }

@@ -71,31 +71,34 @@ namespace AssemblyCSharp.Tests
         }
 
         [Fact]
-        public void ImageLoadsAsSpriteAndAFailingAddressIsTriedThreeTimes()
+        public void ImageLoadsAsSpriteOnARetryAndAFailingAddressIsTriedThreeTimes()
         {
             using (var web = new WebServer())
             {
-                web.Serve("img.example/p/a.png", Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAADCAIAAAA2iEnWAAAAC0lEQVR4nGNgwAIAABUAAapll8QAAAAASUVORK5CYII="));
                 var load = ImageLoader();
                 Sprite shown = null;
+                var failures = new List<string>();
                 load.OnLoadSuccess = s => shown = s;
+                load.OnLoadFailded = failures.Add;
                 load.LoadImage("https://img.example/p/a.png");
                 Assert.True(load.Loading.activeSelf);
+                // The first attempt fails; the retry finds the image.
+                Assert.True(Engine.RunUntil(() => Errors.Count == 1));
+                web.Serve("img.example/p/a.png", Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAADCAIAAAA2iEnWAAAAC0lEQVR4nGNgwAIAABUAAapll8QAAAAASUVORK5CYII="));
                 Assert.True(Engine.RunUntil(() => shown != null));
                 Assert.Same(shown, load.Image.GetComponent<Image>().sprite);
                 Assert.Equal(new Rect(0, 0, 2, 3), shown.rect);
                 Assert.True(load.Image.activeSelf && !load.Loading.activeSelf && !load.LoadFaild.activeSelf);
 
-                var bad = ImageLoader();
-                var failures = new List<string>();
-                bad.OnLoadFailded = failures.Add;
-                bad.LoadImage("https://img.example/p/none.png");
-                Assert.True(Engine.RunUntil(() => failures.Count == 3));
+                // Once that load has ended, the same loader tries a failing address three times and reports it once.
+                Engine.Frames(70);
+                load.LoadImage("https://img.example/p/none.png");
+                Assert.True(Engine.RunUntil(() => failures.Count == 1));
                 Engine.Frames(120);
-                Assert.Equal(3, failures.Count);
+                Assert.Single(failures);
                 Assert.Equal(3, web.Requests.Count(r => r.Contains("none.png")));
-                Assert.True(bad.LoadFaild.activeSelf && !bad.Loading.activeSelf && !bad.Image.activeSelf);
-                Assert.Equal(3, Errors.Count(e => e == "Request Error!!"));
+                Assert.True(load.LoadFaild.activeSelf && !load.Loading.activeSelf && !load.Image.activeSelf);
+                Assert.Equal(4, Errors.Count(e => e == "Request Error!!"));
             }
         }
 
