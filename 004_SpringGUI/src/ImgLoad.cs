@@ -123,12 +123,14 @@ public class ImgLoad : MonoBehaviour
             {
                 OnLoadFailded.Invoke(www.error);
             }
+            www.Dispose();
 
             yield break;
         }
         // The flag is set before the callback so the retry loop sees success.
         isSuccess = true;
         OnLoadSuccess.Invoke(www.texture);
+        www.Dispose();
 
         yield return (isSuccess = true);
     }
