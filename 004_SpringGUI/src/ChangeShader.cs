@@ -21,7 +21,7 @@ public class ChangeShader : MonoBehaviour {
         {
             canChange = true;  
         }
-        else
+        else if (transform.childCount == 0)
         {
             isChanged = false;
         }
