@@ -108,10 +108,9 @@ public class GlobalUtility : MonoBehaviour
         // 250, startPile -100, interval 100 gives offset 350, index 3, ratio 0.5.
         float fPileClupsed = pile - startPile;
 
-        int index = (int)(fPileClupsed / interval);
+        int index = Mathf.FloorToInt(fPileClupsed / interval);
 
-        // Negative offsets truncate toward zero, so a pile up to one interval below startPile
-        // still yields index 0.
+        // Flooring makes any pile below startPile a negative index, which is out of range.
         if (index < 0 || index >= parent.childCount)
         {
             Debug.LogError("Pile out of range.");
