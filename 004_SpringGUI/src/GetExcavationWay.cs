@@ -111,9 +111,9 @@ public class GetExcavationWay : IDataCache
             }
         });
 
-        // The uid is fixed at 1, not the stored UID, and pid falls back to 0 if PID was never
-        // saved.
-        var request = new RequestMd() { uid = 1, pid = PlayerPrefs.GetInt("PID") };
+        // The stored UID is sent, 1 if none was ever saved, and pid falls back to 0 if PID was
+        // never saved.
+        var request = new RequestMd() { uid = PlayerPrefs.GetInt("UID", 1), pid = PlayerPrefs.GetInt("PID") };
         XHttpManager.Instance.Get(urlAllChild, request, GETDATA, request.RequestFailded);
 
         // The phone layout is shown and the web panel, back and headings buttons are hidden,

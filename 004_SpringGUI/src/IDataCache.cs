@@ -594,7 +594,7 @@ public abstract class IDataCache : SingletonScript<IDataCache>
                             Camera.main.GetComponent<TBOrbit>().IdealPanOffset = tunnelItemList[index].transform.Find("Current").position;
                             DatePicker.uploadNameID = ListData.ext[index].data.modledata.uploadNameList[0].uploadNameId;
                             DatePicker.cid = ListData.ext[0].data.modledata.uploadNameList[0].cid;
-                            string requestUrl = string.Format(urlGetConsInfo1, ListData.ext[index].data.modledata.uploadNameList[0].cid, 1, TimeStart.text, TimeEnd.text, 1);
+                            string requestUrl = string.Format(urlGetConsInfo1, ListData.ext[index].data.modledata.uploadNameList[0].cid, PlayerPrefs.GetInt("UID", 1), TimeStart.text, TimeEnd.text, 1);
                             print("详细数据url：" + requestUrl);
                             // The section id is read back from the item's "Cid" text, so that text
                             // has to stay a plain integer.

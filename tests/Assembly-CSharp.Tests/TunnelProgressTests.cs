@@ -148,6 +148,7 @@ public class TunnelProgressTests : EngineTest
     {
         using var web = Open(Reply(Entrance, Exit), Loaded);
         Assert.Contains($"GET {Progress}?uid=7&cid=3&pid=0&begintime={Yesterday}&endtime={Yesterday}&type=1", web.Requests);
+        Assert.Contains(web.Requests, r => r.StartsWith("GET pm.example/ChildProjectType?uid=7&"));
         Assert.Equal(new[] { "1750米", "正在施工!", "大坪隧道", "总长度：2800米", "剩余进尺：1750米" },
             Texts(Info + "zhuanghao", Info + "Construction", "PhonePanel/Name", "PhonePanel/Length", "PhonePanel/Pile"));
 
@@ -180,7 +181,7 @@ public class TunnelProgressTests : EngineTest
         web.Serve(Progress, Reply(Section(31, 2, 650, "", 10, 0.1, 20), Exit));
         Rows("SecSelectList")[0].GetComponent<Button>().onClick.Invoke();
         Assert.True(Engine.RunUntil(() => StageLabels()[0] == "10% 10/20"));
-        Assert.Contains($"GET {Progress}?cid=3&uid=1&begintime={Yesterday}&endtime={Yesterday}&type=1", web.Requests);
+        Assert.Contains($"GET {Progress}?cid=3&uid=7&begintime={Yesterday}&endtime={Yesterday}&type=1", web.Requests);
         Assert.Equal(new Vector3(30, 0, 0), Camera.main.GetComponent<TBOrbit>().IdealPanOffset);
 
         // A day picked on the start calendar starts the period and asks again.
@@ -189,7 +190,7 @@ public class TunnelProgressTests : EngineTest
         m_Canvas.Find("rili/Start/Calendar").GetChild(10).GetComponent<Button>().onClick.Invoke();
         string day = new CalendarData().Days(DateTime.Today)[10].ToString("yyyy-MM-dd");
         Assert.True(Engine.RunUntil(() => StageLabels()[0] == "70% 70/20"));
-        Assert.Contains($"GET progress.example/ProgressCompare_pc_v1?uid=1&cid=3&begintime={day}&endtime={Yesterday}&type=1", web.Requests);
+        Assert.Contains($"GET progress.example/ProgressCompare_pc_v1?uid=7&cid=3&begintime={day}&endtime={Yesterday}&type=1", web.Requests);
 
         // The tunnel list, opened after the list reply, asks for the picked tunnel.
         web.Serve(Progress, Reply(Section(21, 2, 2800, "")));

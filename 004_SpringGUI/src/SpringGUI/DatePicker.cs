@@ -170,9 +170,9 @@ namespace SpringGUI
                             if (initMessage.state == true)
                             {
                                 print(new_url1 + ":" + new_url2 + ":" + "cid=" + PlayerPrefs.GetInt("CID"));
-                                // uid is fixed at 1 and type at 1. PlayerPrefs.GetInt returns 0
-                                // when "CID" was never stored.
-                                string url = head_url + "ProgressCompare_pc_v1?uid=" + 1 + "&cid=" + PlayerPrefs.GetInt("CID") + "&begintime=" + new_url1 + "&endtime=" + new_url2 + "&type=1";
+                                // uid is the stored UID (1 if none) and type is fixed at 1.
+                                // PlayerPrefs.GetInt returns 0 when "CID" was never stored.
+                                string url = head_url + "ProgressCompare_pc_v1?uid=" + PlayerPrefs.GetInt("UID", 1) + "&cid=" + PlayerPrefs.GetInt("CID") + "&begintime=" + new_url1 + "&endtime=" + new_url2 + "&type=1";
                                 print("桥梁详细数据url：" + url);
 
                                 // Each pick starts its own coroutine, so several requests can be
@@ -182,7 +182,7 @@ namespace SpringGUI
                             else
                             {
                                 print(new_url1 + ":" + new_url2 + ":" + "cid=" + PlayerPrefs.GetInt("CID"));
-                                string url = head_url + "ProgressCompare_pc_v1?uid=" + 1 + "&cid=" + PlayerPrefs.GetInt("CID") + "&begintime=" + new_url1 + "&endtime=" + new_url2 + "&type=1";
+                                string url = head_url + "ProgressCompare_pc_v1?uid=" + PlayerPrefs.GetInt("UID", 1) + "&cid=" + PlayerPrefs.GetInt("CID") + "&begintime=" + new_url1 + "&endtime=" + new_url2 + "&type=1";
                                 print("桥梁详细数据url：" + url);
 
                                 StartCoroutine(DataChange(url, uploadNameID));
