@@ -184,10 +184,17 @@ public class TunnelProgressTests : EngineTest
         Assert.Contains($"GET {Progress}?cid=3&uid=7&begintime={Yesterday}&endtime={Yesterday}&type=1", web.Requests);
         Assert.Equal(new Vector3(30, 0, 0), Camera.main.GetComponent<TBOrbit>().IdealPanOffset);
 
-        // A day picked on the start calendar starts the period and asks again.
+        // A day picked on the start calendar starts the period and asks again; a failed request changes nothing.
+        Action pick = () =>
+        {
+            Button("rili/Start/PickButton").onClick.Invoke();
+            m_Canvas.Find("rili/Start/Calendar").GetChild(10).GetComponent<Button>().onClick.Invoke();
+        };
+        web.Serve("progress.example/ProgressCompare_pc_v1", "down", 500);
+        pick();
+        Assert.True(Engine.RunUntil(() => Output.Contains("错误信息：500")));
         web.Serve("progress.example/ProgressCompare_pc_v1", Reply(Section(31, 2, 650, "", 70, 0.7, 20)));
-        Button("rili/Start/PickButton").onClick.Invoke();
-        m_Canvas.Find("rili/Start/Calendar").GetChild(10).GetComponent<Button>().onClick.Invoke();
+        pick();
         string day = new CalendarData().Days(DateTime.Today)[10].ToString("yyyy-MM-dd");
         Assert.True(Engine.RunUntil(() => StageLabels()[0] == "70% 70/20"));
         Assert.Contains($"GET progress.example/ProgressCompare_pc_v1?uid=7&cid=3&begintime={day}&endtime={Yesterday}&type=1", web.Requests);

@@ -62,8 +62,7 @@ namespace SpringGUI
             );
 
             // A true flag means the calendar is hidden, so the next press opens it.
-            // refreshDateText hides the calendar, but only its day branch from the second pass on
-            // resets this flag.
+            // refreshDateText hides the calendar and resets this flag.
             transform.Find("PickButton").GetComponent<Button>().onClick.AddListener(delegate ()
             {
                 if (state_calendar_click == true)
@@ -158,7 +157,6 @@ namespace SpringGUI
                         {
                             ModelObj = GameObject.Find("Model").gameObject;
                             informationWay = GameObject.Find("TotalCanvas").gameObject;
-                            state_calendar_click = true;
 
                             // The period is read from the cander1 and cander2 texts, not from the
                             // picked DateTime.
@@ -200,6 +198,7 @@ namespace SpringGUI
 
             // Reached on every path, so choosing a day always closes the calendar.
             _calendar.gameObject.SetActive(false);
+            state_calendar_click = true;
         }
 
 
@@ -211,8 +210,16 @@ namespace SpringGUI
         {
             WWW ret = new WWW(url);
             yield return ret;
+            // A failed request has no reply to read, so the labels stay as they are.
+            if (ret.error != null)
+            {
+                print("错误信息：" + ret.error);
+                ret.Dispose();
+                yield break;
+            }
             ListData = JsonUtility.FromJson<TunnelIdListMd>(ret.text);
             print("桥梁详细数据请求成功：" + uploadNameID + "-----" + ret.text);
+            ret.Dispose();
 
             for (int i = 0; i < ListData.ext.Length; i++)
             {
@@ -220,31 +227,23 @@ namespace SpringGUI
                 // requires that list to be non-empty.
                 if (ListData.ext[i].data.modledata.uploadNameList[0].uploadNameId == uploadNameID)
                 {
-                    if (ret.error != null)
+                    // The lists are cleared per matching entry, and SetLeftLabel runs per
+                    // match, so the last matching entry wins.
+                    fact.Clear();
+                    percent.Clear();
+                    plan.Clear();
+                    if (ListData.state == true && ListData.ext.Length > 0)
                     {
-                        print("错误信息：" + ret.error);
-                    }
-                    else
-                    {
-                        // The lists are cleared per matching entry, and SetLeftLabel runs per
-                        // match, so the last matching entry wins.
-                        fact.Clear();
-                        percent.Clear();
-                        plan.Clear();
-                        if (ListData.state == true && ListData.ext.Length > 0)
+                        for (int j = 0; j < ListData.ext[i].data.progressdata.Length; j++)
                         {
-                            for (int j = 0; j < ListData.ext[i].data.progressdata.Length; j++)
+                            if (ListData.ext[i].data.progressdata.Length > 0)
                             {
-                                if (ListData.ext[i].data.progressdata.Length > 0)
-                                {
-                                    fact.Add(ListData.ext[i].data.progressdata[j].fact);
-                                    percent.Add(ListData.ext[i].data.progressdata[j].percent);
-                                    plan.Add(ListData.ext[i].data.progressdata[j].plan);
-                                }
+                                fact.Add(ListData.ext[i].data.progressdata[j].fact);
+                                percent.Add(ListData.ext[i].data.progressdata[j].percent);
+                                plan.Add(ListData.ext[i].data.progressdata[j].plan);
                             }
-                            SetLeftLabel();
                         }
-
+                        SetLeftLabel();
                     }
                 }
             }
