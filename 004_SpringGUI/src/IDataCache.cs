@@ -559,10 +559,11 @@ public abstract class IDataCache : SingletonScript<IDataCache>
                         TunnelPlanList[] planList = ListData.ext[i].data.planList;
                         if (planList.Length > 0)
                         {
-                            // messages is cleared so each section's plan list starts at the left
-                            // edge again.
+                            // The old items are destroyed and messages is cleared so each
+                            // section's plan list replaces the last one from the left edge.
                             messages.Clear();
                             parent = informationWay.transform.Find("Image/ScrollView/Viewport/Content").gameObject;
+                            foreach (Transform old in parent.transform) UnityEngine.Object.Destroy(old.gameObject);
                             itemWidth = ScrollViewItem.GetComponent<RectTransform>().rect.width;
                             itemLocalPos = ScrollViewItem.transform.localPosition;
                             for (int j = 0; j < planList.Length; j++)
@@ -590,8 +591,9 @@ public abstract class IDataCache : SingletonScript<IDataCache>
                             SecSelectList.transform.Find("Scroll View").gameObject.SetActive(false);
                             DownIcon.SetActive(true);
                             UpIcon.SetActive(false);
+                            // A finished or unstarted tunnel builds no tunnel items, so the camera stays.
                             //相机焦距动画
-                            Camera.main.GetComponent<TBOrbit>().IdealPanOffset = tunnelItemList[index].transform.Find("Current").position;
+                            if (index < tunnelItemList.Count) Camera.main.GetComponent<TBOrbit>().IdealPanOffset = tunnelItemList[index].transform.Find("Current").position;
                             DatePicker.uploadNameID = ListData.ext[index].data.modledata.uploadNameList[0].uploadNameId;
                             DatePicker.cid = ListData.ext[0].data.modledata.uploadNameList[0].cid;
                             string requestUrl = string.Format(urlGetConsInfo1, ListData.ext[index].data.modledata.uploadNameList[0].cid, PlayerPrefs.GetInt("UID", 1), TimeStart.text, TimeEnd.text, 1);

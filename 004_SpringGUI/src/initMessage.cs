@@ -78,10 +78,9 @@ public class initMessage : IDataCache
             // existing entry.
             mes.transform.localPosition = new Vector3(itemLocalPos.x, itemLocalPos.y - messages.Count * itemHeight, 0);
             messages.Add(mes);
-            // The content height is compared with and set to the item count, not count times item
-            // height.
-            if (contentSize.y <= messages.Count)
-                parent.GetComponent<RectTransform>().sizeDelta = new Vector2(contentSize.x, messages.Count);
+            // The content grows to count times item height once the items no longer fit.
+            if (contentSize.y <= messages.Count * itemHeight)
+                parent.GetComponent<RectTransform>().sizeDelta = new Vector2(contentSize.x, messages.Count * itemHeight);
         }
     }
 

@@ -199,16 +199,23 @@ public class TunnelProgressTests : EngineTest
         Assert.True(Engine.RunUntil(() => StageLabels()[0] == "70% 70/20"));
         Assert.Contains($"GET progress.example/ProgressCompare_pc_v1?uid=7&cid=3&begintime={day}&endtime={Yesterday}&type=1", web.Requests);
 
-        // The tunnel list, opened after the list reply, asks for the picked tunnel.
-        web.Serve(Progress, Reply(Section(21, 2, 2800, "")));
+        // The tunnel list, opened after the list reply and sized to its items, asks for the picked tunnel, whose plan replaces the last.
+        web.Serve(Progress, Reply(Section(21, 2, 2800, """{"planTime":"2024-06","planLength":50,"length_fact":50}""")));
         Button("Open").onClick.Invoke();
         Engine.Frame();
         Assert.Equal(new[] { "小河隧道 2", "大坪隧道(左线) 3" }, Entries("ImageBG"));
+        Assert.Equal(200, m_Canvas.Find(Menu + "ImageBG/Scroll View/Viewport/ContentText").GetComponent<RectTransform>().sizeDelta.y);
         Rows("ImageBG")[0].GetComponent<Button>().onClick.Invoke();
         Assert.True(Engine.RunUntil(() => Label(Info + "Construction").text == "施工完成!"));
         Assert.Contains($"GET {Progress}?uid=7&cid=2&pid=0&begintime={day}&endtime={Yesterday}&type=1", web.Requests);
         Assert.Equal("11111111111111", Circles("completed"));
         Assert.Equal("小河隧道", Label(Menu + "tunnelName/Name").text);
+        Assert.Equal("2024-06 0米", Pair(m_Canvas.Find("Image/ScrollView/Viewport/Content").Cast<Transform>().Single(), "Month", "Meters"));
+
+        // A section of the finished tunnel, which has no marker to move to, still asks again.
+        web.Serve(Progress, Reply(Section(21, 2, 2800, "", 90, 0.9, 20)));
+        Rows("SecSelectList")[0].GetComponent<Button>().onClick.Invoke();
+        Assert.True(Engine.RunUntil(() => StageLabels()[0] == "90% 90/20"));
         Assert.Empty(Errors);
     }
 
