@@ -386,8 +386,15 @@ public abstract class IDataCache : SingletonScript<IDataCache>
         plan.Clear();
         WWW www = new WWW(url);
         yield return www;
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            print("请求错误: " + www.error);
+            www.Dispose();
+            yield break;
+        }
         print("请求详细数据成功：" + www.text);
         TunnelIdListMd ListData = JsonUtility.FromJson<TunnelIdListMd>(www.text);
+        www.Dispose();
         for (int i = 0; i < ListData.ext.Length; i++)
         {
             // Matches on uploadNameId, the value the list item stored in its "Cid" text.
@@ -403,8 +410,7 @@ public abstract class IDataCache : SingletonScript<IDataCache>
                         plan.Add(progressData[j].plan);
                     }
                 }
-                // Called for each matching section; fewer than four progress entries makes the
-                // index reads below throw.
+                // Called for each matching section.
                 SetLeftLabel();
             }
         }
@@ -412,6 +418,13 @@ public abstract class IDataCache : SingletonScript<IDataCache>
     //2019.7.2 右侧标签
     public void SetLeftLabel()
     {
+        // A section with fewer than four stages shows the missing ones as 0.
+        while (fact.Count < 4)
+        {
+            fact.Add(0);
+            percent.Add(0);
+            plan.Add(0);
+        }
         //上导
         sd_perent_num.text = OneNum(percent[0] * 100) + "%";
         // percent is a fraction, used directly as fillAmount (0 to 1) and multiplied by 100 for
@@ -648,16 +661,16 @@ public abstract class IDataCache : SingletonScript<IDataCache>
                 else
                 {
                     informationWay.transform.Find("AoneWayInformation/Construction").GetComponent<Text>().text = "正在施工!";
-                    // Stays int.MinValue when no section works from the entrance side
-                    // (workDirection 2).
-                    int ShaftLocationCount = int.MinValue;
+                    // Stays 0 when no section works from the entrance side (workDirection 2),
+                    // so the exit side spans all 14 circles.
+                    int ShaftLocationCount = 0;
                     for (int i = 0; i < ListData.ext.Length; i++)
                     {
                         if (ListData.ext[i].workDirection == 2)
                         {
                             // Example: sdlczh_f 1500, shaft at 800 and length 2800 give 0.25; 0.25
                             // * 100 / 14 rounds to 2.
-                            double ShaftLocationCount20 = Math.Abs(ListData.ext[0].data.modledata.uploadNameList[0].sdlczh_f - ListData.ext[0].data.modledata.inclinedShaftLocation) / ListData.ext[0].data.modledata.length;
+                            double ShaftLocationCount20 = Math.Abs(ListData.ext[i].data.modledata.uploadNameList[0].sdlczh_f - ListData.ext[i].data.modledata.inclinedShaftLocation) / ListData.ext[i].data.modledata.length;
                             ShaftLocationCount = Mathf.RoundToInt((float)(ShaftLocationCount20 * 100 / 14));
                         }
                     }

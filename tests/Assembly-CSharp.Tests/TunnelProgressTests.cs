@@ -28,6 +28,7 @@ public class TunnelProgressTests : EngineTest
 
     static readonly string Entrance = Section(31, 2, 650, """{"planTime":"2024-05","planLength":120,"length_fact":80.5}""", 50, 0.5, 100, 80, 0.8, 80, 90, 0.456, 60, 0, 0, 0);
     static readonly string Exit = Section(32, 1, 400, "");
+    static string Shaft(string section, double pile) => section.Replace("\"length\":2800", "\"length\":2800,\"inclinedShaftLocation\":" + pile);
 
     static string Node(string name, string type, string children = "") =>
         $$"""{"name":"{{name}}","components":[{"type":"UnityEngine.{{type}}"}],"children":[{{children}}]}""";
@@ -217,6 +218,25 @@ public class TunnelProgressTests : EngineTest
         Rows("SecSelectList")[0].GetComponent<Button>().onClick.Invoke();
         Assert.True(Engine.RunUntil(() => StageLabels()[0] == "90% 90/20"));
         Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void ShaftSplitsTheCirclesAtTheEntranceSectionListedSecond()
+    {
+        // The entrance face 1400 m from the shaft (round(0.5 * 100 / 14) = 4) splits at 13 - 4 = 9:
+        // the exit fills 9-8 with its marker on 7, the entrance fills 10-12 with its marker on 13.
+        using var web = Open(Reply(Shaft(Exit, 12650.5), Shaft(Entrance, 11250.5)), Loaded);
+        Assert.Equal("00000000111110", Circles("completed"));
+        Assert.Equal("11111110000000", Circles("Not_completed"));
+    }
+
+    [Fact]
+    public void ExitSectionWithShaftAndOneStageFillsFromTheExit()
+    {
+        using var web = Open(Reply(Shaft(Section(32, 1, 400, "", 30, 0.3, 60), 12650.5).Replace(""",{"fact":0,"percent":0,"plan":0}""", "")), Loaded);
+        Assert.Equal("00000000000011", Circles("completed"));
+        Assert.Equal("11111111111000", Circles("Not_completed"));
+        Assert.Equal(new[] { "30% 30/60", "0% 0/0", "0% 0/0", "0% 0/0" }, StageLabels());
     }
 
     [Fact]
