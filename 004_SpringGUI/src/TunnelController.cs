@@ -180,9 +180,8 @@ public class TunnelController : MonoBehaviour
         {
             upperScaleLeng = 0;
         }
-        // Only ArgumentOutOfRangeException is caught, which covers the forecast tunnel having
-        // fewer text children than forecastData has entries. A missing object or fewer than two
-        // forecastData entries still throws.
+        // Forecast data that does not fit the 3D texts (no segments, only one, or more than the
+        // text children) is logged, and the warning zones below are still set.
         try
         {
             upperTrans.localScale = new Vector3(1, upperScaleLeng, 1);
@@ -206,7 +205,7 @@ public class TunnelController : MonoBehaviour
                 tsdxTrans.Find("Rock3DTexts/3DTextForecast").transform.GetChild(i).transform.Find("Score").GetComponent<TextMesh>().text = (data.ext.forecastData[i].mileage_right - data.ext.forecastData[i].mileage_left).ToString();
             }
         }
-        catch (System.ArgumentOutOfRangeException e)
+        catch (System.Exception e)
         {
             Debug.Log("无数据:" + e);
         }
@@ -215,7 +214,7 @@ public class TunnelController : MonoBehaviour
         List<float> warningList = new List<float>();
         float isWarning = 0;
         // Without forecast segments no warning zones or shader arrays are set.
-        if (data.ext.forecastData == null) return;
+        if (data.ext.forecastData == null || data.ext.forecastData.Length == 0) return;
         for (int i = 0; i < data.ext.forecastData.Length; i++)
         {
             // Each boundary is the segment's right end, placed on the same axis as the tunnel
@@ -365,8 +364,8 @@ public class TunnelController : MonoBehaviour
     private void SetInfoData(int idx)
     {
         // forcastMethod being null is treated as "no forecast". GetDataCor refuses that case for
-        // the same reason.
-        if (data.ext.forcastMethod != null)
+        // the same reason. A forecast without segments leaves the panel as it is.
+        if (data.ext.forcastMethod != null && data.ext.forecastData != null && idx < data.ext.forecastData.Length)
         {
             GeoForecastData temp = data.ext.forecastData[idx];
             panelInfo.Find("BG/TextPile").GetComponent<Text>().text = PileNum2Str(data.ext.direction, temp.mileage_left) + " - " + PileNum2Str(data.ext.direction, temp.mileage_right);
@@ -588,10 +587,10 @@ public class TunnelController : MonoBehaviour
             panelError = GameObject.Find("Canvas/PanelError");
         }
 
-        // Old listeners are removed before re-adding so repeated calls don't stack handlers. The
-        // error button's listener is not removed, so repeated calls do add to it.
+        // Old listeners are removed before re-adding so repeated calls don't stack handlers.
         GameObject.Find("Canvas/PanelList").GetComponent<Button>().onClick.RemoveAllListeners();
         GameObject.Find("Canvas/PanelList/PanelName").GetComponent<Button>().onClick.RemoveAllListeners();
+        panelError.GetComponentInChildren<Button>().onClick.RemoveAllListeners();
 
         GameObject.Find("Canvas/PanelList").GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(() => { BtnPulldownAction(true); }));
         GameObject.Find("Canvas/PanelList/PanelName").GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(() => { BtnPulldownAction(false); }));

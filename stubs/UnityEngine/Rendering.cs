@@ -81,7 +81,11 @@ namespace UnityEngine
         public void SetFloat(string name, float value) { m_Properties[name] = value; }
         public float GetFloat(string name) { return Get(name, 0f); }
         public void SetFloatArray(string name, float[] values) { m_Properties[name] = values.ToArray(); }
-        public void SetFloatArray(string name, List<float> values) { m_Properties[name] = values.ToArray(); }
+        public void SetFloatArray(string name, List<float> values)
+        {
+            if (values.Count == 0) throw new ArgumentException("Zero-sized array is not allowed.");
+            m_Properties[name] = values.ToArray();
+        }
         public float[] GetFloatArray(string name) { return Get<float[]>(name, null); }
         public void SetTextureScale(string name, Vector2 value) { m_Properties[name + "_ST"] = value; }
         public Vector2 GetTextureScale(string name) { return Get(name + "_ST", Vector2.one); }

@@ -26,6 +26,13 @@ namespace AssemblyCSharp.Tests
             "\"forecastData\":[{\"geologicHazard\":\"\",\"mileage_left\":12100,\"mileage_right\":12200,\"forcastConclusion\":\"完整\",\"rockGrade_design\":\"IV\",\"rockGrade_forcast\":\"V\"}," +
             "{\"geologicHazard\":\"塌方,泥石流\",\"mileage_left\":12200,\"mileage_right\":12300,\"forcastConclusion\":\"破碎\",\"rockGrade_design\":\"III\",\"rockGrade_forcast\":\"IV\"}]}}";
 
+        /// <summary>The forecast reply with 40 m segments from the tunnel face on, one per hazard given.</summary>
+        static string Segments(params string[] hazards)
+        {
+            return ForecastReply.Substring(0, ForecastReply.IndexOf("[{")) + "[" + string.Join(",", hazards.Select((h, i) =>
+                "{\"geologicHazard\":\"" + h + "\",\"mileage_left\":" + (12100 + 40 * i) + ",\"mileage_right\":" + (12140 + 40 * i) + "}")) + "]}}";
+        }
+
         readonly Dictionary<string, GameObject> m_Made = new Dictionary<string, GameObject>();
         readonly Sprite[] m_Sprites = Enumerable.Range(0, 22).Select(i => Sprite.Create(new Texture2D(1, 1) { name = "h" + i }, new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
 
@@ -160,6 +167,30 @@ namespace AssemblyCSharp.Tests
                 Assert.Equal("完整", Get<Text>("Canvas/PanelInfo/BG/TextConclusion").text);
                 Assert.Equal("推断围岩级别：V", Get<Text>("Canvas/PanelInfo/BG/TextForecast").text);
                 Assert.Equal("原设计围岩级别：IV", Get<Text>("Canvas/PanelInfo/BG/TextDesign").text);
+                Assert.Empty(Errors);
+            }
+        }
+
+        [Fact]
+        public void ForecastsWithOneNoOrMoreSegmentsThanTextsStillSetTheZonesAndTheCamera()
+        {
+            using (var web = Start(Segments("塌方")))
+            {
+                var target = m_Made["Target"].transform;
+                var latter = GameObject.Find("LatterTunnel").transform;
+                Assert.True(Engine.RunUntil(() => target.position.x > 0), Output + string.Join("\n", Errors));
+                Assert.Equal(new[] { 85f }, Floats(latter, "LowerR", "AreaPos"));
+                Assert.Equal("0", Assert.Single(m_Made["Canvas/WarningSigns"].transform.Cast<Transform>()).name);
+
+                // Five segments, one more than the 3D texts; then none. Each pick is the dropdown's first entry.
+                var first = m_Made["Canvas/PanelList/PanelName/PanelPulldown/Viewport/Content"].transform.GetChild(0).GetComponent<Button>();
+                web.Serve(Forecast, Segments("", "", "", "", ""));
+                first.onClick.Invoke();
+                Assert.True(Engine.RunUntil(() => Floats(latter, "LowerR", "AreaPos").Length == 5));
+                target.position = Vector3.zero;
+                web.Serve(Forecast, Segments());
+                first.onClick.Invoke();
+                Assert.True(Engine.RunUntil(() => target.position.x > 0));
                 Assert.Empty(Errors);
             }
         }
