@@ -152,7 +152,6 @@ namespace SpringGUI
                         }
                         if (index_num >= 2)
                         {
-                            state_calendar_click = true;
 
                             string new_url1 = cander1.text;
                             string new_url2 = cander2.text;
@@ -199,6 +198,7 @@ namespace SpringGUI
             }
 
             _calendar.gameObject.SetActive(false);
+            state_calendar_click = true;
         }
         /// <summary>
         ///当收到网络消息时，更新界面数据

@@ -138,7 +138,6 @@ namespace SpringGUI
                         }
                         if (index_num >= 2)
                         {
-                            state_calendar_click = true;
 
                             // From the second pass on, the period comes from the startTime and
                             // endTime texts, not the picked DateTime.
@@ -163,6 +162,7 @@ namespace SpringGUI
             }
 
             _calendar.gameObject.SetActive(false);
+            state_calendar_click = true;
         }
 
         private void GetData(string dataStr)
