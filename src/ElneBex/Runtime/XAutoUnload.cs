@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Runtime.CompilerServices;
 
 namespace ElneBex.Runtime
 {
@@ -13,13 +12,11 @@ namespace ElneBex.Runtime
 		private bool _hasInitialized;
 		public string AssetName
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
 				return _assetName;
 			}
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Initialize(string assetName)
 		{
 			if(!_hasInitialized)
@@ -30,7 +27,6 @@ namespace ElneBex.Runtime
 			else
 				Debug.LogError(string.Format("XAutoDispose on {0} has been initialized.", assetName));
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		void OnDestroy()
 		{
 			// Never initialized means no package was claimed, so nothing is unloaded.

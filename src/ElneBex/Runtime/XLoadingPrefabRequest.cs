@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using AssetBundles;
 using UnityEngine;
-using System.Runtime.CompilerServices;
 
 namespace ElneBex.Runtime
 {
@@ -10,14 +9,12 @@ namespace ElneBex.Runtime
 	{
 		public Action<GameObject> OnLoaded;
 		public Action OnLoadFailed;
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public XLoadingPrefabRequest(string assetName, Action<GameObject> OnLoaded, Action OnLoadFailed = null) : base(assetName, XResourceType.Prefab)
 		{
 			this.OnLoaded = OnLoaded;
 			this.OnLoadFailed = OnLoadFailed;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override IEnumerator LoadingAsync()
 		{
 			// Package and asset share one name, so assetName must name both.
@@ -43,7 +40,6 @@ namespace ElneBex.Runtime
 				OnLoadFailed();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void Dispose()
 		{
 			base.Dispose();

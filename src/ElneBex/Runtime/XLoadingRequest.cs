@@ -1,5 +1,4 @@
 using System.Collections;
-using System.Runtime.CompilerServices;
 
 namespace ElneBex.Runtime
 {
@@ -8,21 +7,18 @@ namespace ElneBex.Runtime
 		public string assetName;
 		public XResourceType type;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public XLoadingRequest(string assetName, XResourceType type)
 		{
 			this.assetName = assetName;
 			this.type = type;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public virtual IEnumerator LoadingAsync()
 		{
 			// Base request completes after one frame without loading anything.
 			yield return 0;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public virtual void Dispose()
 		{
 			// Disposal clears the name; the request cannot be reused afterwards.

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using AssetBundles;
 using UnityEngine;
-using System.Runtime.CompilerServices;
 
 namespace ElneBex.Runtime
 {
@@ -13,7 +12,6 @@ namespace ElneBex.Runtime
 		public Action OnLoaded;
 		public Action OnLoadFailed;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public XLoadingSceneRequest(string assetName, string sceneName, Action OnLoaded, Action OnLoadFailed, bool isAdditive) : base(assetName, XResourceType.Scene)
 		{
 			this.sceneName = sceneName;
@@ -22,7 +20,6 @@ namespace ElneBex.Runtime
 			this.isAdditive = isAdditive;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override IEnumerator LoadingAsync()
 		{
 			// The bundle is named by assetName; the scene inside it keeps sceneName's casing.
@@ -40,7 +37,6 @@ namespace ElneBex.Runtime
 				OnLoadFailed();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void Dispose()
 		{
 			base.Dispose();

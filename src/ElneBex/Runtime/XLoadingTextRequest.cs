@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using AssetBundles;
 using UnityEngine;
-using System.Runtime.CompilerServices;
 
 namespace ElneBex.Runtime
 {
@@ -11,14 +10,12 @@ namespace ElneBex.Runtime
 		public Action<string> OnLoaded;
 		public Action OnLoadFailed;
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public XLoadingTextRequest(string assetName, Action<string> OnLoaded, Action OnLoadFailed) : base(assetName, XResourceType.Text)
 		{
 			this.OnLoaded = OnLoaded;
 			this.OnLoadFailed = OnLoadFailed;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override IEnumerator LoadingAsync()
 		{
 			// Loads a TextAsset whose package and asset share assetName; only its text is handed
@@ -36,7 +33,6 @@ namespace ElneBex.Runtime
 				OnLoadFailed();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void Dispose()
 		{
 			base.Dispose();

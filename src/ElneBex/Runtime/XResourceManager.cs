@@ -2,7 +2,6 @@ using AssetBundles;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Text;
 using UnityEngine;
 
@@ -15,25 +14,22 @@ namespace ElneBex.Runtime
         public const string EXTENSION_SCENE = ".unity";
 
         private static XResourceManager s_Instance;
-        public static XResourceManager Instance { [MethodImpl(MethodImplOptions.NoInlining)] get { return s_Instance; } }
+        public static XResourceManager Instance { get { return s_Instance; } }
 
         #region Initialize methods
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Initialize(DataPathType dataPathType = DataPathType.StreamingAssetsPath, Action OnInitialize = null, bool debugEnabled = false)
         {
             XResourceManager resourceManager = GetResourceManager();
             resourceManager.StartCoroutine(resourceManager.OnLoadAssetsManifest(dataPathType, () => { OnInitialize?.Invoke(); }, debugEnabled));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Initialize(string url, Action OnInitialize = null, Action OnNetworkNotAvailable = null, bool debugEnabled = false)
         {
             XResourceManager resourceManager = GetResourceManager();
             resourceManager.StartCoroutine(resourceManager.LoadAssetsManifest(url, () => { OnInitialize?.Invoke(); }, OnNetworkNotAvailable, debugEnabled));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static XResourceManager GetResourceManager()
         {
             XResourceManager resourceManager = null;
@@ -54,13 +50,11 @@ namespace ElneBex.Runtime
         #endregion
 
         #region Loading Queue
-        public bool IsLoading { [MethodImpl(MethodImplOptions.NoInlining)]get { return m_LoadingList.Count > 0 || m_LoadingQueue.Count > 0; } }
+        public bool IsLoading { get { return m_LoadingList.Count > 0 || m_LoadingQueue.Count > 0; } }
 
         public Action OnNetworkNotAvailable
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return m_OnNetworkNotAvailable; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 // Replacing a non-null callback is allowed but logged as an error.
@@ -79,17 +73,13 @@ namespace ElneBex.Runtime
 
         public int DisposeWaitTime
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return AssetBundleManager.DisposeWaitTime; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { AssetBundleManager.DisposeWaitTime = value < 0 ? 0 : value; }
         }
 
         public bool AutoUnloadAssets
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return AssetBundleManager.AutoUnloadAssets; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { AssetBundleManager.AutoUnloadAssets = value; }
         }
 
@@ -99,7 +89,6 @@ namespace ElneBex.Runtime
         private float m_LoadingBeginTime;
         private bool m_IsRemoteMode;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void Awake()
         {
             s_Instance = this;
@@ -116,7 +105,6 @@ namespace ElneBex.Runtime
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private IEnumerator OnLoadAssetsManifest(DataPathType dataPathType, Action OnLoaded = null, bool debugEnabled = false)
         {
             // Initialization is refused while any request is queued or loading, so the source URL
@@ -161,7 +149,6 @@ namespace ElneBex.Runtime
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private IEnumerator LoadAssetsManifest(string url, Action OnLoaded, Action OnNetworkNotAvailable = null, bool debugEnabled = false)
         {
             if (string.IsNullOrEmpty(url))
@@ -211,7 +198,6 @@ namespace ElneBex.Runtime
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public XLoadingRequest LoadPrefabAsync(string assetName, Action<GameObject> OnLoaded = null, Action OnLoadFailed = null)
         {
             // The shared builder lowercases the name and adds the extension, so "Hero" becomes
@@ -228,7 +214,6 @@ namespace ElneBex.Runtime
             return loadingRequest;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public XLoadingRequest LoadTextAsync(string assetName, Action<string> OnLoaded, Action OnLoadFailed = null)
         {
             m_StringBuilder.Remove(0, m_StringBuilder.Length);
@@ -242,7 +227,6 @@ namespace ElneBex.Runtime
             return loadingRequest;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public XLoadingRequest LoadSceneAsync(string sceneName, Action OnLoaded = null, Action OnLoadFailed = null, bool isAdditive = false)
         {
             m_StringBuilder.Remove(0, m_StringBuilder.Length);
@@ -257,13 +241,11 @@ namespace ElneBex.Runtime
             return loadingRequest;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void UnloadAsset(string assetName)
         {
             AssetBundleManager.UnloadAssetBundle(assetName);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void UnloadUnusedAssetsAsync()
         {
             // A second call while an unload is running is ignored. While m_Enumerator is set,
@@ -277,7 +259,6 @@ namespace ElneBex.Runtime
 
         #region Dispose methods
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void DisposeImmediate()
         {
             // Bundles are not disposed while anything is queued or loading; the call just logs and
@@ -287,13 +268,11 @@ namespace ElneBex.Runtime
             AssetBundleManager.DisposeImmediate();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ResetDownloadError()
         {
             AssetBundleManager.ResetDownloadError();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private IEnumerator UnloadUnusedAssetsCoroutine()
         {
             var operation = Resources.UnloadUnusedAssets();
@@ -313,7 +292,6 @@ namespace ElneBex.Runtime
         #endregion
 
         #region Cancel
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void CancelLoadingRequest(string assetName)
         {
             if (string.IsNullOrEmpty(assetName)) return;
@@ -330,7 +308,6 @@ namespace ElneBex.Runtime
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void CancelLoadingRequest(XLoadingRequest request)
         {
             if (request == null) return;
@@ -346,7 +323,6 @@ namespace ElneBex.Runtime
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void StopAllLoading()
         {
             // StopAllCoroutines also ends the coroutines for manifest loading and for unloading
@@ -375,7 +351,6 @@ namespace ElneBex.Runtime
         #endregion
 
         #region Loading
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddQueue(XLoadingRequest request)
         {
             // In remote mode a lost connection aborts everything, not just this request. The
@@ -409,14 +384,12 @@ namespace ElneBex.Runtime
             StartCoroutine(LoadingItemCoroutine(request));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private IEnumerator LoadingItemCoroutine(XLoadingRequest request)
         {
             yield return request.LoadingAsync();
             OnLoaded(request);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnLoaded(XLoadingRequest request)
         {
             // The request is disposed and freed from its slot before the next one is taken. That
@@ -447,9 +420,7 @@ namespace ElneBex.Runtime
 
         private bool DebugEnabled
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return m_DebugEnabled; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 // Changes are ignored while loading, so a batch's timing always starts and ends
@@ -459,7 +430,6 @@ namespace ElneBex.Runtime
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool CheckIsLoading()
         {
             bool isLoading = IsLoading;
@@ -470,7 +440,6 @@ namespace ElneBex.Runtime
             return isLoading;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsNetworkAvailable()
         {
             // This only tells whether a network route exists, not whether the server can be
