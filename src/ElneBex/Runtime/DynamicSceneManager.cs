@@ -38,7 +38,7 @@ namespace ElneBex.Runtime {
         //存储之前已经加载过得场景配置数据
         private Dictionary<string, SceneConfig> m_DicSceneConfig = new Dictionary<string, SceneConfig>();
         //用于存放所有场景模型的根节点
-        private Dictionary<string, GameObject> m_DicRootV02 = new Dictionary<string, GameObject>();
+        private Dictionary<string, GameObject> m_DicRoot = new Dictionary<string, GameObject>();
         //场景分组根节点，用于控制显示与隐藏
         private List<DynamicSceneObject>[][] m_ArraySceneGroupRoot;
         //当前激活的场景对象X坐标节点
@@ -86,11 +86,11 @@ namespace ElneBex.Runtime {
                 }
 
                 //如果还有资源组在加载中
-                foreach (List<DynamicSceneObject> hashSet in m_hashLastActiveSceneGroup) {
-                    int length = hashSet.Count;
+                foreach (List<DynamicSceneObject> group in m_hashLastActiveSceneGroup) {
+                    int length = group.Count;
                     //检查资源组中每个资源的准备状态
                     for (int i = 0; i < length; i++) {
-                        if (hashSet[i].State == LoadingState.Loading) {
+                        if (group[i].State == LoadingState.Loading) {
                             return true;
                         }
                     }
@@ -138,28 +138,28 @@ namespace ElneBex.Runtime {
 
             // The search starts at ring 0 and spreads outward up to m_InsideOffset rings, so the
             // visible area is a square of cells around (x, z).
-            HashSet<List<DynamicSceneObject>> tempHashSet = GetAreasFromCenter(x, z, 0, m_InsideOffset);
+            HashSet<List<DynamicSceneObject>> visibleGroups = GetAreasFromCenter(x, z, 0, m_InsideOffset);
 
             //先隐藏
-            foreach (List<DynamicSceneObject> hashSet in m_hashLastActiveSceneGroup) {
-                if (tempHashSet.Contains(hashSet)) {
+            foreach (List<DynamicSceneObject> group in m_hashLastActiveSceneGroup) {
+                if (visibleGroups.Contains(group)) {
                     continue;
                 }
                 // 将原本显示的资源组设置为不显示
-                int length = hashSet.Count;
+                int length = group.Count;
                 for (int i = 0; i < length; i++) {
-                    hashSet[i].Visible = false;
+                    group[i].Visible = false;
                 }
             }
 
             //再显示
-            foreach (List<DynamicSceneObject> hashSet in tempHashSet) {
-                if (m_hashLastActiveSceneGroup.Contains(hashSet)) {
+            foreach (List<DynamicSceneObject> group in visibleGroups) {
+                if (m_hashLastActiveSceneGroup.Contains(group)) {
                     continue;
                 }
-                int length = hashSet.Count;
+                int length = group.Count;
                 for (int i = 0; i < length; i++) {
-                    hashSet[i].Visible = true;
+                    group[i].Visible = true;
                 }
             }
 
@@ -168,7 +168,7 @@ namespace ElneBex.Runtime {
             m_lastListGroupRootZ = z;
 
             //保存显示数据
-            m_hashLastActiveSceneGroup = tempHashSet;
+            m_hashLastActiveSceneGroup = visibleGroups;
         }
 
         private void Update() {
@@ -194,9 +194,9 @@ namespace ElneBex.Runtime {
                 // Every grouped object is disposed before the grid is dropped, then the root
                 // GameObjects are destroyed.
                 for (int i = 0; i < m_ArraySceneGroupRoot.Length; i++) {
-                    var rootHasSet = m_ArraySceneGroupRoot[i];
-                    for (int j = 0; j < rootHasSet.Length; j++) {
-                        var objList = rootHasSet[j];
+                    var column = m_ArraySceneGroupRoot[i];
+                    for (int j = 0; j < column.Length; j++) {
+                        var objList = column[j];
                         int count = objList.Count;
                         for (int k = 0; k < count; k++) {
                             objList[k].Dispose();
@@ -209,10 +209,10 @@ namespace ElneBex.Runtime {
             }
 
             //清空当前页面所有节点
-            foreach (var obj in m_DicRootV02) {
+            foreach (var obj in m_DicRoot) {
                 GameObject.Destroy(obj.Value);
             }
-            m_DicRootV02.Clear();
+            m_DicRoot.Clear();
 
             // Configs are kept unless requested otherwise, so a later Initialize with the same
             // names can skip text loading.
@@ -352,31 +352,31 @@ namespace ElneBex.Runtime {
             List<DynamicSceneObject> list = new List<DynamicSceneObject>();
             int arrayLength = arrayConfigName.Length;
             for (int i = 0; i < arrayLength; i++) {
-                var arrayPath = arrayConfigName[i];
+                var configName = arrayConfigName[i];
                 SceneConfig objConfig = null;
-                if (!m_DicSceneConfig.TryGetValue(arrayPath, out objConfig)) {
-                    Debug.LogError("Can not find scene config " + arrayPath);
+                if (!m_DicSceneConfig.TryGetValue(configName, out objConfig)) {
+                    Debug.LogError("Can not find scene config " + configName);
                     continue;
                 }
-                var rootObj = new GameObject(arrayPath);
+                var rootObj = new GameObject(configName);
                 // Each config name becomes a root key. Loading the same name twice without Reset
                 // makes Add throw.
-                m_DicRootV02.Add(arrayPath, rootObj);
-                Transform tempRootTrans = rootObj.transform;
+                m_DicRoot.Add(configName, rootObj);
+                Transform rootTrans = rootObj.transform;
                 //判断是否有变换属性
-                if (objConfig.rootPosition != Vector3.zero && tempRootTrans.position != objConfig.rootPosition) {
-                    tempRootTrans.position = objConfig.rootPosition;
+                if (objConfig.rootPosition != Vector3.zero && rootTrans.position != objConfig.rootPosition) {
+                    rootTrans.position = objConfig.rootPosition;
                 }
-                if (objConfig.rootRotation != Vector3.zero && tempRootTrans.eulerAngles != objConfig.rootRotation) {
-                    tempRootTrans.eulerAngles = objConfig.rootRotation;
+                if (objConfig.rootRotation != Vector3.zero && rootTrans.eulerAngles != objConfig.rootRotation) {
+                    rootTrans.eulerAngles = objConfig.rootRotation;
                 }
-                if (objConfig.rootScale != Vector3.zero && tempRootTrans.localScale != objConfig.rootScale) {
-                    tempRootTrans.localScale = objConfig.rootScale;
+                if (objConfig.rootScale != Vector3.zero && rootTrans.localScale != objConfig.rootScale) {
+                    rootTrans.localScale = objConfig.rootScale;
                 }
                 //创建场景模型根节点，方便同时旋转
                 var modelRootObj = new GameObject(objConfig.modelRoot);
                 var modelRootTrans = modelRootObj.transform;
-                modelRootTrans.SetParent(tempRootTrans);
+                modelRootTrans.SetParent(rootTrans);
 
                 //根据SceneObject表中的数据Prefab 并实例化所有节点
                 {
@@ -384,8 +384,8 @@ namespace ElneBex.Runtime {
                     for (int j = 0; j < length; j++) {
                         var sceneObj = objConfig.arraySceneObjectRootData[j];
 
-                        var tempSubRootTrans = new GameObject(sceneObj.objName).transform;
-                        SetLocalTransform(tempSubRootTrans, modelRootTrans, sceneObj.position, sceneObj.rotation, sceneObj.scale);
+                        var subRootTrans = new GameObject(sceneObj.objName).transform;
+                        SetLocalTransform(subRootTrans, modelRootTrans, sceneObj.position, sceneObj.rotation, sceneObj.scale);
 
                         int countSceneObject = sceneObj.arraySceneObjectData.Length;
                         for (int z = 0; z < countSceneObject; z++) {
@@ -398,8 +398,8 @@ namespace ElneBex.Runtime {
                             // Objects start with false passed, and visibility is then driven by
                             // Refresh per cell.
                             script.Initialize(sceneObject.assetName, false);
-                            var tempRootTrans1 = tempObject.transform;
-                            SetLocalTransform(tempRootTrans1, tempSubRootTrans, sceneObject.position, sceneObject.rotation, sceneObject.scale);
+                            var objTrans = tempObject.transform;
+                            SetLocalTransform(objTrans, subRootTrans, sceneObject.position, sceneObject.rotation, sceneObject.scale);
                             //加入列表   实例化好一个则加入一个
                             list.Add(script);
                         }
@@ -412,21 +412,21 @@ namespace ElneBex.Runtime {
                     for (int j = 0; j < length; j++) {
                         //实例化地点组
                         var pointGroup = objConfig.arrayPointDataGroup[j];
-                        var rootObj1 = new GameObject(pointGroup.pointRootName);
+                        var pointGroupObj = new GameObject(pointGroup.pointRootName);
 
-                        var tempRootTrans2 = rootObj1.transform;
+                        var pointGroupTrans = pointGroupObj.transform;
                         //设置group点的父类为总的根节点
-                        tempRootTrans2.SetParent(tempRootTrans);
+                        pointGroupTrans.SetParent(rootTrans);
                         // SetLocalTransform also parents, so the group lands under the config root
                         // with its local values.
-                        SetLocalTransform(tempRootTrans2, tempRootTrans, pointGroup.pointRootPosition, pointGroup.pointRootRotation, Vector3.one);
-                        int length1 = pointGroup.arrayPointData.Length;
-                        for (int t = 0; t < length1; t++) {
+                        SetLocalTransform(pointGroupTrans, rootTrans, pointGroup.pointRootPosition, pointGroup.pointRootRotation, Vector3.one);
+                        int pointCount = pointGroup.arrayPointData.Length;
+                        for (int t = 0; t < pointCount; t++) {
                             var pointData = pointGroup.arrayPointData[t];
                             var pointRootTrans = new GameObject(pointData.name).transform;
                             // Points get no rotation and unit scale, and they are not added to the
                             // returned list, so they are never grouped or hidden.
-                            SetLocalTransform(pointRootTrans, tempRootTrans2, pointData.position, Vector3.zero, Vector3.one);
+                            SetLocalTransform(pointRootTrans, pointGroupTrans, pointData.position, Vector3.zero, Vector3.one);
                         }
                     }
                 }
@@ -445,41 +445,39 @@ namespace ElneBex.Runtime {
             int lenObj = arrayObj.Length;
             // The bounds come only from the objects' world x and z, so this has to run after
             // CreateScene has parented and placed every object.
-            Vector3 tempV3 = arrayObj[0].transform.position;
-            Vector3 tempV31 = tempV3;
+            Vector3 max = arrayObj[0].transform.position;
+            Vector3 min = max;
 
             for (int i = 1; i < lenObj; i++) {
                 Transform objTrans = arrayObj[i].transform;
                 //直接计算出4个边界坐标
-                if (objTrans.position.x > tempV3.x) {
-                    tempV3.x = objTrans.position.x;
+                if (objTrans.position.x > max.x) {
+                    max.x = objTrans.position.x;
                 }
-                if (objTrans.position.z > tempV3.z) {
-                    tempV3.z = objTrans.position.z;
+                if (objTrans.position.z > max.z) {
+                    max.z = objTrans.position.z;
                 }
-                if (objTrans.position.x < tempV31.x) {
-                    tempV31.x = objTrans.position.x;
+                if (objTrans.position.x < min.x) {
+                    min.x = objTrans.position.x;
                 }
-                if (objTrans.position.z < tempV31.z) {
-                    tempV31.z = objTrans.position.z;
+                if (objTrans.position.z < min.z) {
+                    min.z = objTrans.position.z;
                 }
             }
 
             //使可显示坐标都为正
-            Vector3 v32 = tempV31 - Vector3.zero;
             // One extra cell of margin is kept below the minimum. For example, min x 12 with cell
             // size 5 gives 12 / 5 - 1 = 1, so the offset is 5.
-            int startX = (int)v32.x / m_EachBlockRange - 1;
-            int startZ = (int)v32.z / m_EachBlockRange - 1;
+            int startX = (int)min.x / m_EachBlockRange - 1;
+            int startZ = (int)min.z / m_EachBlockRange - 1;
 
             //以显示整个房间来获得偏移，可对摄像机可视区域的数据进行扩展
             m_SceneOffset = new Vector3(startX * m_EachBlockRange, 0, startZ * m_EachBlockRange);
 
-            Vector3 v3Tmp = tempV3 - Vector3.zero;
             // One extra cell is kept past the maximum. With max x 37 and cell size 5, end = 7 + 1
             // = 8, and with start 1 that gives m_LengthX = 7.
-            int endX = (int)v3Tmp.x / m_EachBlockRange + 1;
-            int endZ = (int)v3Tmp.z / m_EachBlockRange + 1;
+            int endX = (int)max.x / m_EachBlockRange + 1;
+            int endZ = (int)max.z / m_EachBlockRange + 1;
 
             //进行木块总数量感知
             m_LengthX = endX - startX;
@@ -500,8 +498,7 @@ namespace ElneBex.Runtime {
             for (int i = 0; i < m_LengthX; i++) {
                 m_ArraySceneGroupRoot[i] = new List<DynamicSceneObject>[m_LengthZ];
                 for (int j = 0; j < m_LengthZ; j++) {
-                    List<DynamicSceneObject> _tempList = new List<DynamicSceneObject>();
-                    m_ArraySceneGroupRoot[i][j] = _tempList;
+                    m_ArraySceneGroupRoot[i][j] = new List<DynamicSceneObject>();
                 }
             }
 
@@ -605,8 +602,8 @@ namespace ElneBex.Runtime {
             //k为下一个优先资源要放入的位置
             for (int i = 0, k = 0; i < length; i++) {
                 tempObj = _sceneArray[i];
-                int length2 = m_ArrayAssetsNamePriority.Length;
-                for (int j = 0; j < length2; j++) {
+                int priorityCount = m_ArrayAssetsNamePriority.Length;
+                for (int j = 0; j < priorityCount; j++) {
                     // The first matching prefix wins. A name matching several prefixes counts only
                     // once.
                     if (tempObj.AssetName.StartsWith(m_ArrayAssetsNamePriority[j])) {

@@ -123,11 +123,11 @@ namespace ElneBex.Runtime
 
             // Parent under this object and reset the local transform so the model sits exactly at
             // this object's pose.
-            var AssetTransform = m_ModelObj.transform;
-            AssetTransform.SetParent(transform);
-            AssetTransform.localPosition = Vector3.zero;
-            AssetTransform.localRotation = Quaternion.identity;
-            AssetTransform.localScale = Vector3.one;
+            var assetTransform = m_ModelObj.transform;
+            assetTransform.SetParent(transform);
+            assetTransform.localPosition = Vector3.zero;
+            assetTransform.localRotation = Quaternion.identity;
+            assetTransform.localScale = Vector3.one;
 
             //激活模型
             m_ModelObj.SetActive(true);

@@ -103,12 +103,12 @@ namespace ElneBex.Runtime
 
                 // Map key i matches the index in m_ListData, so one index selects both a level's
                 // data and its manager.
-                DynamicSceneManager DSMInstance = gameObject.AddComponent<DynamicSceneManager>();
-                DSMInstance.EachBlockRange = data.eachBlockRange;
-                DSMInstance.InsideOffset = data.insideOffset;
-                DSMInstance.ArrayAssetsNamePriority = data.arrayAssetsNamePriority;
-                DSMInstance.bAutoRefreshByMainCamera = false;
-                m_DynamicSceneManagerMap.Add(i, DSMInstance);
+                DynamicSceneManager manager = gameObject.AddComponent<DynamicSceneManager>();
+                manager.EachBlockRange = data.eachBlockRange;
+                manager.InsideOffset = data.insideOffset;
+                manager.ArrayAssetsNamePriority = data.arrayAssetsNamePriority;
+                manager.bAutoRefreshByMainCamera = false;
+                m_DynamicSceneManagerMap.Add(i, manager);
 
                 m_ListData.Add(data);
             }
