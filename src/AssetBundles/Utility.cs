@@ -156,8 +156,8 @@ namespace AssetBundles
 			char currentChar;
 			// Lowercases in place without building a new string; Length is read once because
 			// replacing characters never changes it.
-			for (int index = 0, length1 = stringBuilder.Length;
-				index < length1;
+			for (int index = 0, length = stringBuilder.Length;
+				index < length;
 					index += 1)
 			{
 				currentChar = stringBuilder[index];

@@ -25,15 +25,15 @@ namespace ElneBex.Runtime
 			var asset = assetLoadRequest.GetAsset<GameObject>();
 			if(asset != null)
 			{
-				var go = GameObject.Instantiate(asset) as GameObject;
+				var go = GameObject.Instantiate(asset);
 				var goName = go.name;
 				// Strips the "(Clone)" suffix Instantiate appends, so the instance carries the
 				// asset's own name.
 				go.name = goName.Remove(goName.LastIndexOf("(Clone)"));
 				// Each instance gets its own unloader, so destroying the object releases the
 				// package it was loaded from.
-				var autoDispose = go.AddComponent<XAutoUnload>();
-				autoDispose.Initialize(this.assetName);
+				var autoUnload = go.AddComponent<XAutoUnload>();
+				autoUnload.Initialize(this.assetName);
 				if(OnLoaded != null) OnLoaded(go);
 			}
 			else if(OnLoadFailed != null)

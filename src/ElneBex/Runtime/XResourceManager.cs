@@ -94,14 +94,14 @@ namespace ElneBex.Runtime
             s_Instance = this;
             // Half the core count, clamped. For example, 8 cores give 4 slots, or 2 on WebGL. 2
             // cores give 1, which is raised to 2 off WebGL and stays 1 on WebGL.
-            int countEachFrame = SystemInfo.processorCount;
+            int processorCount = SystemInfo.processorCount;
             if (Application.platform == RuntimePlatform.WebGLPlayer)
             {
-                m_LoadingCountEachFrame = Mathf.Clamp(countEachFrame / 2, 1, 2);
+                m_LoadingCountEachFrame = Mathf.Clamp(processorCount / 2, 1, 2);
             }
             else
             {
-                m_LoadingCountEachFrame = Mathf.Clamp(countEachFrame / 2, 2, 4);
+                m_LoadingCountEachFrame = Mathf.Clamp(processorCount / 2, 2, 4);
             }
         }
 
