@@ -141,9 +141,9 @@ public class BridgeChooseClick : IDataCache
                 {
                     for (int j = 0; j < dataMd.ext[i].data.progressdata.Length; j++)
                     {
-                        fact.Add((double)dataMd.ext[i].data.progressdata[j].fact);
-                        percent.Add((double)dataMd.ext[i].data.progressdata[j].percent);
-                        plan.Add((double)dataMd.ext[i].data.progressdata[j].plan);
+                        fact.Add(dataMd.ext[i].data.progressdata[j].fact);
+                        percent.Add(dataMd.ext[i].data.progressdata[j].percent);
+                        plan.Add(dataMd.ext[i].data.progressdata[j].plan);
                     }
                 }
                 // workDirection 0 gives YK station labels; any other value gives ZK.

@@ -177,9 +177,9 @@ public class BridgeData : IDataCache
             {
                 for (int j = 0; j < dataMd.ext[i].data.progressdata.Length; j++)
                 {
-                    fact.Add((double)dataMd.ext[i].data.progressdata[j].fact);
-                    percent.Add((double)dataMd.ext[i].data.progressdata[j].percent);
-                    plan.Add((double)dataMd.ext[i].data.progressdata[j].plan);
+                    fact.Add(dataMd.ext[i].data.progressdata[j].fact);
+                    percent.Add(dataMd.ext[i].data.progressdata[j].percent);
+                    plan.Add(dataMd.ext[i].data.progressdata[j].plan);
                 }
 
                 

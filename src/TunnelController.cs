@@ -499,7 +499,7 @@ public class TunnelController : MonoBehaviour
             // The index is copied so each listener keeps its own value instead of the loop
             // variable.
             int idx = i;
-            cell.GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(() => { PulldownAction(idx); }));
+            cell.GetComponent<Button>().onClick.AddListener(() => { PulldownAction(idx); });
         }
     }
 
@@ -592,9 +592,9 @@ public class TunnelController : MonoBehaviour
         GameObject.Find("Canvas/PanelList/PanelName").GetComponent<Button>().onClick.RemoveAllListeners();
         panelError.GetComponentInChildren<Button>().onClick.RemoveAllListeners();
 
-        GameObject.Find("Canvas/PanelList").GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(() => { BtnPulldownAction(true); }));
-        GameObject.Find("Canvas/PanelList/PanelName").GetComponent<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(() => { BtnPulldownAction(false); }));
-        panelError.GetComponentInChildren<Button>().onClick.AddListener(new UnityEngine.Events.UnityAction(() => { panelError.SetActive(false); }));
+        GameObject.Find("Canvas/PanelList").GetComponent<Button>().onClick.AddListener(() => { BtnPulldownAction(true); });
+        GameObject.Find("Canvas/PanelList/PanelName").GetComponent<Button>().onClick.AddListener(() => { BtnPulldownAction(false); });
+        panelError.GetComponentInChildren<Button>().onClick.AddListener(() => { panelError.SetActive(false); });
 
         panelLoading.SetActive(false);
         panelError.SetActive(false);

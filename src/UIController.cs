@@ -185,7 +185,7 @@ public class UIController : MonoBehaviour {
             XResourceManager.Instance.LoadPrefabAsync("ModelName",prefab =>
             {
                 prefab.transform.SetParent(content.transform);
-                (prefab.transform as RectTransform).localScale = Vector3.one;
+                prefab.transform.localScale = Vector3.one;
                 prefab.transform.GetChild(0).GetComponent<Text>().text = projectInfo.pannelInfo[temp].name;
                 prefab.GetComponent<Button>().onClick.AddListener(() =>
                 {
@@ -204,7 +204,7 @@ public class UIController : MonoBehaviour {
     {
         XResourceManager.Instance.LoadPrefabAsync(name, (prefab) =>
          {
-             (prefab.transform as RectTransform).SetParent(parent);
+             prefab.transform.SetParent(parent);
              prefab.GetComponent<UILookAt>().Init(panelInfo.position,panelInfo.cid,panelInfo.type,panelInfo.startDate);
              prefab.transform.Find("Icon/name").GetComponent<Text>().text = panelInfo.name;
              prefab.transform.Find("TextPileT/TextPile").GetComponent<Text>().text = panelInfo.pile;

@@ -309,7 +309,7 @@ public class WebCommu : SingletonScript<WebCommu>
         // The ratio to 16:9 scales the tangent of the half angle, so every screen sees the width
         // that 16:9 sees at fov 60. 1920,1080 gives 1080/1920/0.5625 = 1.0, so fov is 60.
         // 1080,1920 gives about 3.16, so fov is about 122.6.
-        fieldOfView = (float)y / (float)x / 0.5625f;
+        fieldOfView = (float)y / x / 0.5625f;
         Screen.SetResolution(x, y, false);
 
         float fov = 2 * Mathf.Atan(Mathf.Tan(30 * Mathf.Deg2Rad) * fieldOfView) * Mathf.Rad2Deg;

@@ -8,7 +8,7 @@ public class initMessage : IDataCache
     public static string TunnelName;
     public Text textName;
     public Text show_text;
-    [HeaderAttribute("其他属性")]
+    [Header("其他属性")]
     public Text day1;
     public Text day2;
     int Num;

@@ -14,7 +14,7 @@ namespace SpringGUI
         private Text _dateText;	// 此Text显示选择的日期
         private Calendar _calendar;// 日历的引用　　
 
-        [HeaderAttribute("其他属性")]
+        [Header("其他属性")]
         public int TimeDay;
         public int TimeMouth;
         public int TimeYear;
