@@ -13,9 +13,8 @@ public class AppU3DCommu : MonoBehaviour {
         // Every FingerGestures touch is passed through ShouldProcessTouch before gestures see it.
         FingerGestures.GlobalTouchFilter = ShouldProcessTouch;
         //加载网络管理器
-        Type type = typeof(XHttpManager);
-        GameObject go = new GameObject(type.Name);
-        XHttpManager manager = go.AddComponent<XHttpManager>();
+        GameObject go = new GameObject(typeof(XHttpManager).Name);
+        go.AddComponent<XHttpManager>();
         // The HTTP manager persists across scene loads; the BIM scene is loaded only after the
         // resource manager finishes initializing.
         Object.DontDestroyOnLoad(go);

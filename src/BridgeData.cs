@@ -213,7 +213,7 @@ public class BridgeData : IDataCache
         {
             XResourceManager.Instance.LoadPrefabAsync("Dialog", delegate (GameObject dialog)
             { //显示二次确认对象框
-                MessageBox messageBox = new MessageBox(dialog, dialog.GetComponentInChildren<Button>(), GameObject.Find("TotalCanvas").transform, new string[] { "提示", "暂无数据" }, BackAction, true);
+                new MessageBox(dialog, dialog.GetComponentInChildren<Button>(), GameObject.Find("TotalCanvas").transform, new string[] { "提示", "暂无数据" }, BackAction, true);
             });
         }
     }

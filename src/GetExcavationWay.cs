@@ -74,7 +74,6 @@ public class GetExcavationWay : IDataCache
             uid = PlayerPrefs.GetInt("UID").ToString();
             GetConsInfoReq(day1, day2);//这里预先传入请求默认参数
         }
-        var str = PlayerPrefs.GetString("ConsIdRespData");
 
         backBtn.onClick.AddListener(BackAction);
         displayBtn.onClick.AddListener(Hidden_Display_click);
@@ -136,12 +135,11 @@ public class GetExcavationWay : IDataCache
         if (data.state && data.ext != null)
         {
             ConsIdListExt consInfo = data.ext;
-            var state = data.state;
             ConsIdList list = consInfo.list;
             ConsIdListItem[] childProjectData = list.sd;
 
             // Only the sd list is read; an empty list leaves the name and date labels unchanged.
-            if (childProjectData.Length > 0 && state == true)
+            if (childProjectData.Length > 0 && data.state)
             {
                 for (int i = 0; i < childProjectData.Length; i++)
                 {

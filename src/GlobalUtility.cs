@@ -221,9 +221,7 @@ public class GlobalUtility : MonoBehaviour
             m_StringBuilder.Append(RETURN);
         }
 
-        string str = m_StringBuilder.ToString();
-
-        return str;
+        return m_StringBuilder.ToString();
     }
     #endregion
 

@@ -456,8 +456,7 @@ public abstract class IDataCache : SingletonScript<IDataCache>
     public float OneNum(double num)
     {
         // Math.Round rounds midpoints to even by default; 12.34 becomes 12.3.
-        double num1 = Math.Round(num, 1);
-        return (float)num1;
+        return (float)Math.Round(num, 1);
     }
     //比较实际进尺和计划进尺，改变labels颜色
     public void ColorSwitch(Text text, GameObject perent, double fact, double plan)
@@ -821,9 +820,8 @@ public abstract class IDataCache : SingletonScript<IDataCache>
             return null;
         }
 
-        string def = String.Empty;
         // direction 0 is labelled "YK", any other value "ZK".
-        def = tunnelListExt.data.modledata.direction == 0 ? "YK" : def = "ZK";//判断左右线
+        string def = tunnelListExt.data.modledata.direction == 0 ? "YK" : "ZK";//判断左右线
         //左右方向修改数据
         setUIText(tunnelItem, "EC", 0, def, tunnelListExt);
         setUIText(tunnelItem, "YG", 0, def, tunnelListExt);
@@ -936,8 +934,7 @@ public abstract class IDataCache : SingletonScript<IDataCache>
             return null;
         }
 
-        string def = String.Empty;
-        def = tunnelListExt.data.modledata.direction == 0 ? "YK" : def = "ZK";//判断左右线
+        string def = tunnelListExt.data.modledata.direction == 0 ? "YK" : "ZK";//判断左右线
         //左右方向修改数据
         setUIText(tunnelItem, "EC", 0, def, tunnelListExt);
         setUIText(tunnelItem, "YG", 0, def, tunnelListExt);

@@ -42,12 +42,11 @@ public class LoadOneSecens : SingletonScript<LoadOneSecens>
     void Start()
     {
         //添加HTTP组件
-        System.Type objType = typeof(ElneBex.Runtime.XHttpManager);
-        GameObject uiRoot = new GameObject(objType.Name);
+        GameObject go = new GameObject(typeof(XHttpManager).Name);
         //添加组件
-        XHttpManager httpManager = uiRoot.AddComponent<XHttpManager>();
+        go.AddComponent<XHttpManager>();
         //不销毁
-        UnityEngine.Object.DontDestroyOnLoad(uiRoot);
+        UnityEngine.Object.DontDestroyOnLoad(go);
 
 
         // 给资产（AB）资源路径赋值

@@ -55,8 +55,7 @@ public class UIBindObject : MonoBehaviour
             GetComponent<RectTransform>().localPosition = new Vector2(Screen.width * 2, Screen.height * 2);
             return;
         }
-        Vector3 tempPos = m_Camera.WorldToScreenPoint(m_TarPos);
-        m_Transform.position = tempPos;
+        m_Transform.position = m_Camera.WorldToScreenPoint(m_TarPos);
     }
 
     public void BindTarget(Transform target)
