@@ -184,11 +184,11 @@ public class GlobalUtility : MonoBehaviour
         {
             pile = Regex.Replace(pile, REGEX_PILE, string.Empty);
 
-            int arg = pile.IndexOf('.');
+            int dotIndex = pile.IndexOf('.');
 
-            if (arg != -1)
+            if (dotIndex != -1)
             {
-                pile = pile.Remove(arg);
+                pile = pile.Remove(dotIndex);
             }
 
             number = int.Parse(pile);

@@ -165,13 +165,13 @@ public abstract class IDataCache : SingletonScript<IDataCache>
         // tint.
         if (difference < 0)
         {
-            var ss = go.transform.Find(goUrlName).GetComponent<Image>();
-            ss.color = new Color32(233, 55, 55, 171);
+            var image = go.transform.Find(goUrlName).GetComponent<Image>();
+            image.color = new Color32(233, 55, 55, 171);
         }
         else
         {
-            var ss = go.transform.Find(goUrlName).GetComponent<Image>();
-            ss.color = new Color32(0, 0, 0, 87);
+            var image = go.transform.Find(goUrlName).GetComponent<Image>();
+            image.color = new Color32(0, 0, 0, 87);
         }
         //实际桩号数据主体文本数据
         go.transform.Find(goUrlName + "factValue").GetComponent<Text>().text = PileConversionString(fact.ToString());
@@ -318,18 +318,18 @@ public abstract class IDataCache : SingletonScript<IDataCache>
                 yue = yue.Substring(0, 1);
             }
             month = int.Parse(yue);
-            string Day = "0";
+            string zero = "0";
             if (month < 10)
             {
-                str = str.Insert(startIndex, Day);
+                str = str.Insert(startIndex, zero);
             }
             int LastIndex = str.LastIndexOf("-");
             LastIndex += 1;
             string day = str.Substring(LastIndex);
-            int zhis = int.Parse(day);
-            if (zhis < 10)
+            int dayNumber = int.Parse(day);
+            if (dayNumber < 10)
             {
-                str = str.Insert(LastIndex, Day);
+                str = str.Insert(LastIndex, zero);
             }
             return str;
         }
@@ -669,8 +669,8 @@ public abstract class IDataCache : SingletonScript<IDataCache>
                         {
                             // Example: sdlczh_f 1500, shaft at 800 and length 2800 give 0.25; 0.25
                             // * 100 / 14 rounds to 2.
-                            double ShaftLocationCount20 = Math.Abs(ListData.ext[i].data.modledata.uploadNameList[0].sdlczh_f - ListData.ext[i].data.modledata.inclinedShaftLocation) / ListData.ext[i].data.modledata.length;
-                            ShaftLocationCount = Mathf.RoundToInt((float)(ShaftLocationCount20 * 100 / 14));
+                            double shaftRatio = Math.Abs(ListData.ext[i].data.modledata.uploadNameList[0].sdlczh_f - ListData.ext[i].data.modledata.inclinedShaftLocation) / ListData.ext[i].data.modledata.length;
+                            ShaftLocationCount = Mathf.RoundToInt((float)(shaftRatio * 100 / 14));
                         }
                     }
 
@@ -720,9 +720,9 @@ public abstract class IDataCache : SingletonScript<IDataCache>
             tunnelItem = UnityEngine.Object.Instantiate<GameObject>(Exit, GameObject.Find("SDRoot").transform);
             // Example: length 2800 over 14 circles gives 200 m per circle; 650 m advance rounds to
             // 3 filled circles.
-            float lenght11 = length / TunnelCount;//每个圆圈表示的长度
+            float circleLength = length / TunnelCount;//每个圆圈表示的长度
             float FinalLengh = (float)tunnelListExt.data.modledata.uploadNameList[0].sd_length_f;//实际进尺
-            int CurLenghCount = Mathf.RoundToInt(FinalLengh / lenght11);
+            int CurLenghCount = Mathf.RoundToInt(FinalLengh / circleLength);
             GameObject CurrentLenth = null;
             if (tunnelItem != null)
             {
@@ -772,9 +772,9 @@ public abstract class IDataCache : SingletonScript<IDataCache>
         else if (tunnelListExt.workDirection == 2)
         {
             tunnelItem = UnityEngine.Object.Instantiate<GameObject>(Entrance, GameObject.Find("SDRoot").transform);
-            float lenght11 = length / TunnelCount;//每个圆圈表示的长度
+            float circleLength = length / TunnelCount;//每个圆圈表示的长度
             float FinalLengh = (float)tunnelListExt.data.modledata.uploadNameList[0].sd_length_f;//实际进尺
-            int CurLenghCount = Mathf.RoundToInt(FinalLengh / lenght11);
+            int CurLenghCount = Mathf.RoundToInt(FinalLengh / circleLength);
             GameObject CurrentLenth = null;
             if (tunnelItem != null)
             {
@@ -843,9 +843,9 @@ public abstract class IDataCache : SingletonScript<IDataCache>
         {
             tunnelItem = UnityEngine.Object.Instantiate<GameObject>(Exit, GameObject.Find("SDRoot").transform);
             // Always uses 14 circles, unlike CreatTunnel1, which takes the count as an argument.
-            float lenght11 = length / 14;//每个圆圈表示的长度
+            float circleLength = length / 14;//每个圆圈表示的长度
             float FinalLengh = (float)tunnelListExt.data.modledata.uploadNameList[0].sd_length_f;//实际进尺
-            int CurLenghCount = Mathf.RoundToInt(FinalLengh / lenght11);
+            int CurLenghCount = Mathf.RoundToInt(FinalLengh / circleLength);
             GameObject CurrentLenth = null;
             if (tunnelItem != null)
             {
@@ -887,9 +887,9 @@ public abstract class IDataCache : SingletonScript<IDataCache>
         else if (tunnelListExt.workDirection == 2)
         {
             tunnelItem = UnityEngine.Object.Instantiate<GameObject>(Entrance, GameObject.Find("SDRoot").transform);
-            float lenght11 = length / 14;//每个圆圈表示的长度
+            float circleLength = length / 14;//每个圆圈表示的长度
             float FinalLengh = (float)tunnelListExt.data.modledata.uploadNameList[0].sd_length_f;//实际进尺
-            int CurLenghCount = Mathf.RoundToInt(FinalLengh / lenght11);
+            int CurLenghCount = Mathf.RoundToInt(FinalLengh / circleLength);
             GameObject CurrentLenth = null;
             if (tunnelItem != null)
             {

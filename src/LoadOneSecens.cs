@@ -85,15 +85,15 @@ public class LoadOneSecens : SingletonScript<LoadOneSecens>
             // Type 1 is tunnel, 2 bridge, 3 road; any other value loads nothing.
             if (PlayerPrefs.GetInt("Type") == 1)
             {
-                StartCoroutine(StartLoading_4(strTunnelSceneName));
+                StartCoroutine(StartLoading(strTunnelSceneName));
             }
             else if (PlayerPrefs.GetInt("Type") == 2)
             {
-                StartCoroutine(StartLoading_4(strBridgeSceneName));
+                StartCoroutine(StartLoading(strBridgeSceneName));
             }
             else if (PlayerPrefs.GetInt("Type") == 3)
             {
-                StartCoroutine(StartLoading_4(strRoadSceneName));
+                StartCoroutine(StartLoading(strRoadSceneName));
             }
 
 
@@ -101,7 +101,7 @@ public class LoadOneSecens : SingletonScript<LoadOneSecens>
     }
 
     //异步加载场景，暂不激活
-    IEnumerator StartLoading_4(string sceneName)
+    IEnumerator StartLoading(string sceneName)
     {
         _async = SceneManager.LoadSceneAsync(sceneName);
         // Activation is held back so the bar can reach 100% before the scene switches.

@@ -14,7 +14,7 @@ public class RoadProgController : MonoBehaviour
 
     private TBOrbit m_TbOrbit;
     private Transform m_RootExcavation, m_RootFill, m_RootFinish;
-    private UI_RoadProg UI_RoadProg;
+    private UI_RoadProg m_UIRoadProg;
     private XLoadingRequest m_LoadingRequest;
     private GameObject m_ModelObj;
     private const string RoadDataUrl = "https://progress.example/GetRoadData";
@@ -42,7 +42,7 @@ public class RoadProgController : MonoBehaviour
 
         // GetRoadData calls UI_RoadProg.GetProjectList, so this lookup has to be in place before a
         // response is handled.
-        this.UI_RoadProg = GameObject.Find("TotalCanvas").GetComponent<UI_RoadProg>();
+        m_UIRoadProg = GameObject.Find("TotalCanvas").GetComponent<UI_RoadProg>();
     }
 
     /// <summary>
@@ -99,11 +99,11 @@ public class RoadProgController : MonoBehaviour
             // with 10 children and rate 0.35, children 0 to 2 are complete. A total of 0 gives NaN
             // (none complete) or infinity (all complete).
             float rate = data.ext.currentExcavation / data.ext.totalExcavation;
-            int trans = m_RootExcavation.childCount;
+            int count = m_RootExcavation.childCount;
             foreach (Transform item in m_RootExcavation)
             {
                 Outline outline = item.gameObject.AddComponent<Outline>();
-                bool complete = (item.GetSiblingIndex() + 1) / (float)trans < rate;
+                bool complete = (item.GetSiblingIndex() + 1) / (float)count < rate;
                 if (complete)
                 {
                     outline.color = 1;
@@ -118,11 +118,11 @@ public class RoadProgController : MonoBehaviour
         if (m_RootFill != null)
         {
             float rate = data.ext.currentFill / data.ext.totalFill;
-            int trans = m_RootFill.childCount;
+            int count = m_RootFill.childCount;
             foreach (Transform item in m_RootFill)
             {
                 Outline outline = item.gameObject.AddComponent<Outline>();
-                bool complete = (item.GetSiblingIndex() + 1) / (float)trans < rate;
+                bool complete = (item.GetSiblingIndex() + 1) / (float)count < rate;
                 if (complete)
                 {
                     outline.color = 1;
@@ -139,9 +139,9 @@ public class RoadProgController : MonoBehaviour
             return;
         }
 
-        if (UI_RoadProg != null)
+        if (m_UIRoadProg != null)
         {
-            UI_RoadProg.Refresh(data, m_StartDate, m_EndDate);
+            m_UIRoadProg.Refresh(data, m_StartDate, m_EndDate);
         }
     }
 
@@ -152,7 +152,7 @@ public class RoadProgController : MonoBehaviour
         LoadModel(m_Data);
 
 
-        UI_RoadProg.GetProjectList(string.Format(ListUrl,PlayerPrefs.GetInt("PID").ToString()), m_Data);
+        m_UIRoadProg.GetProjectList(string.Format(ListUrl,PlayerPrefs.GetInt("PID").ToString()), m_Data);
     }
     private void SetInstanceMaterial(Transform trans, Shader shader)
     {

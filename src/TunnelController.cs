@@ -253,10 +253,10 @@ public class TunnelController : MonoBehaviour
     {
         for (int i = 0; i < 4; i++)
         {
-            var mat = latterTun.GetChild(i).GetComponent<Renderer>();
-            mat.material.SetFloatArray("AreaPos", posList);
-            mat.material.SetFloatArray("AreaIsWarning", warningList);
-            if (mat.name == "UpperR") mat.material.SetFloat("AlphaPos", (data.ext.mileage_tunnelFace - data.ext.mileage_left + data.ext.excavationLength + 300 * rate * 2) * latterRate);
+            var rend = latterTun.GetChild(i).GetComponent<Renderer>();
+            rend.material.SetFloatArray("AreaPos", posList);
+            rend.material.SetFloatArray("AreaIsWarning", warningList);
+            if (rend.name == "UpperR") rend.material.SetFloat("AlphaPos", (data.ext.mileage_tunnelFace - data.ext.mileage_left + data.ext.excavationLength + 300 * rate * 2) * latterRate);
         }
     }
 
@@ -295,7 +295,7 @@ public class TunnelController : MonoBehaviour
             }
             if (result == -1)
             {
-                result = 10;
+                result = hazardNames.Length;
             }
             warningUIE = warningItem.GetComponent<UIEvent>();
             warningUIE.sptNormal = sptsHazard[result * 2];
@@ -325,19 +325,19 @@ public class TunnelController : MonoBehaviour
                     if (data.ext.forecastData[i].geologicHazard == string.Empty) break;
                     foreach (Transform item in warningSignRoot)
                     {
-                        foreach (Transform item2 in item)
+                        foreach (Transform sign in item)
                         {
                             // Only the clicked segment's signs are highlighted and show their
                             // labels. All the others are reset.
                             if (item.name == i + string.Empty)
                             {
-                                item2.GetComponent<Image>().sprite = item2.GetComponent<UIEvent>().sptSeleted;
-                                item2.GetChild(0).gameObject.SetActive(true);
+                                sign.GetComponent<Image>().sprite = sign.GetComponent<UIEvent>().sptSeleted;
+                                sign.GetChild(0).gameObject.SetActive(true);
                             }
                             else
                             {
-                                item2.GetComponent<Image>().sprite = item2.GetComponent<UIEvent>().sptNormal;
-                                item2.GetChild(0).gameObject.SetActive(false);
+                                sign.GetComponent<Image>().sprite = sign.GetComponent<UIEvent>().sptNormal;
+                                sign.GetChild(0).gameObject.SetActive(false);
                             }
                         }
                     }
@@ -351,10 +351,10 @@ public class TunnelController : MonoBehaviour
             {
                 foreach (Transform item in warningSignRoot)
                 {
-                    foreach (Transform item2 in item)
+                    foreach (Transform sign in item)
                     {
-                        item2.GetComponent<Image>().sprite = item2.GetComponent<UIEvent>().sptNormal;
-                        item2.GetChild(0).gameObject.SetActive(false);
+                        sign.GetComponent<Image>().sprite = sign.GetComponent<UIEvent>().sptNormal;
+                        sign.GetChild(0).gameObject.SetActive(false);
                     }
                 }
             }
@@ -385,12 +385,12 @@ public class TunnelController : MonoBehaviour
     {
         // The mileage is split at its last three digits. For example, 1234032 becomes "YK
         // 1234+032". Values below 100 make the first Substring length negative, which throws.
-        string temp = dir == 0 ? "YK " : "ZK ";
-        string temp2 = ((int)pileNum) + string.Empty;
-        temp += temp2.Substring(0, temp2.Length - 3);
-        temp += "+";
-        temp += temp2.Substring(temp2.Length - 3, 3);
-        return temp;
+        string result = dir == 0 ? "YK " : "ZK ";
+        string digits = ((int)pileNum) + string.Empty;
+        result += digits.Substring(0, digits.Length - 3);
+        result += "+";
+        result += digits.Substring(digits.Length - 3, 3);
+        return result;
     }
 
     /// <summary>

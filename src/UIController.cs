@@ -193,9 +193,9 @@ public class UIController : MonoBehaviour {
                     // 180, 0.
                     MoveCamera(projectInfo.pannelInfo[temp].position, 80);
                 });
-                var toolTips1 = prefab.GetComponent<ToolTips>();
-                toolTips1.Go = toolTips;
-                toolTips1.Str = projectInfo.pannelInfo[temp].name;
+                var tips = prefab.GetComponent<ToolTips>();
+                tips.Go = toolTips;
+                tips.Str = projectInfo.pannelInfo[temp].name;
             });
         }
     }

@@ -22,7 +22,7 @@ public class WebCommu : SingletonScript<WebCommu>
     public static int uid;
     private MainController mainController;
     private UIController uiController;
-    private AndroidJavaObject m_AndoirdJavaObject;
+    private AndroidJavaObject m_AndroidJavaObject;
     private StringBuilder m_StringBuilder = new StringBuilder();
     public new string ConfigName = string.Empty;
 
@@ -124,14 +124,14 @@ public class WebCommu : SingletonScript<WebCommu>
 
         // The activity is looked up on the first call and then cached. If the lookup fails, the
         // message is dropped and the lookup is retried on the next call.
-        if (m_AndoirdJavaObject == null)
+        if (m_AndroidJavaObject == null)
         {
             try
             {
                 AndroidJavaClass jc = new AndroidJavaClass(ANDROID_JAVA_CLASS_NAME);
                 if (jc != null)
                 {
-                    m_AndoirdJavaObject = jc.GetStatic<AndroidJavaObject>(ANDROID_JAVA_OBJECT_NAME);
+                    m_AndroidJavaObject = jc.GetStatic<AndroidJavaObject>(ANDROID_JAVA_OBJECT_NAME);
                 }
             }
             catch (Exception e)
@@ -140,9 +140,9 @@ public class WebCommu : SingletonScript<WebCommu>
             }
         }
 
-        if (m_AndoirdJavaObject != null)
+        if (m_AndroidJavaObject != null)
         {
-            m_AndoirdJavaObject.Call(EXECUTE_COMMAND_FUNCTION_NAME, message);
+            m_AndroidJavaObject.Call(EXECUTE_COMMAND_FUNCTION_NAME, message);
         }
     }
 
@@ -298,10 +298,10 @@ public class WebCommu : SingletonScript<WebCommu>
         {
             return;
         }
-        string[] originPos = data.Split(',');
-        float fieldOfView;
-        int x = int.Parse(originPos[0]);
-        int y = int.Parse(originPos[1]);
+        string[] size = data.Split(',');
+        float ratio;
+        int x = int.Parse(size[0]);
+        int y = int.Parse(size[1]);
         if (x == 0)
         {
             return;
@@ -309,10 +309,10 @@ public class WebCommu : SingletonScript<WebCommu>
         // The ratio to 16:9 scales the tangent of the half angle, so every screen sees the width
         // that 16:9 sees at fov 60. 1920,1080 gives 1080/1920/0.5625 = 1.0, so fov is 60.
         // 1080,1920 gives about 3.16, so fov is about 122.6.
-        fieldOfView = (float)y / x / 0.5625f;
+        ratio = (float)y / x / 0.5625f;
         Screen.SetResolution(x, y, false);
 
-        float fov = 2 * Mathf.Atan(Mathf.Tan(30 * Mathf.Deg2Rad) * fieldOfView) * Mathf.Rad2Deg;
+        float fov = 2 * Mathf.Atan(Mathf.Tan(30 * Mathf.Deg2Rad) * ratio) * Mathf.Rad2Deg;
         Camera.main.fieldOfView = fov;
         // The UICamera child gets the same fov so UI overlays stay aligned with the scene.
         Camera.main.transform.Find("UICamera").GetComponent<Camera>().fieldOfView = fov;
@@ -321,11 +321,11 @@ public class WebCommu : SingletonScript<WebCommu>
     private void ReceiveCidAndType(string attribute)
     {
         Debug.Log(attribute);
-        string[] reslut = attribute.Split(',');
-        int uid = int.Parse(reslut[0]);
-        int pid = int.Parse(reslut[1]);
-        int cid = int.Parse(reslut[2]);
-        int type = int.Parse(reslut[3]);
+        string[] values = attribute.Split(',');
+        int uid = int.Parse(values[0]);
+        int pid = int.Parse(values[1]);
+        int cid = int.Parse(values[2]);
+        int type = int.Parse(values[3]);
         PlayerPrefs.SetInt("UID", uid);
         PlayerPrefs.SetInt("PID", pid);
         PlayerPrefs.SetInt("CID", cid);

@@ -160,17 +160,17 @@ namespace SpringGUI
 
                             // The period is read from the cander1 and cander2 texts, not from the
                             // picked DateTime.
-                            string new_url1 = cander1.text;
-                            string new_url2 = cander2.text;
+                            string beginTime = cander1.text;
+                            string endTime = cander2.text;
 
      
 
                             if (initMessage.state == true)
                             {
-                                print(new_url1 + ":" + new_url2 + ":" + "cid=" + PlayerPrefs.GetInt("CID"));
+                                print(beginTime + ":" + endTime + ":" + "cid=" + PlayerPrefs.GetInt("CID"));
                                 // uid is the stored UID (1 if none) and type is fixed at 1.
                                 // PlayerPrefs.GetInt returns 0 when "CID" was never stored.
-                                string url = head_url + "ProgressCompare_pc_v1?uid=" + PlayerPrefs.GetInt("UID", 1) + "&cid=" + PlayerPrefs.GetInt("CID") + "&begintime=" + new_url1 + "&endtime=" + new_url2 + "&type=1";
+                                string url = head_url + "ProgressCompare_pc_v1?uid=" + PlayerPrefs.GetInt("UID", 1) + "&cid=" + PlayerPrefs.GetInt("CID") + "&begintime=" + beginTime + "&endtime=" + endTime + "&type=1";
                                 print("桥梁详细数据url：" + url);
 
                                 // Each pick starts its own coroutine, so several requests can be
@@ -179,8 +179,8 @@ namespace SpringGUI
                             }
                             else
                             {
-                                print(new_url1 + ":" + new_url2 + ":" + "cid=" + PlayerPrefs.GetInt("CID"));
-                                string url = head_url + "ProgressCompare_pc_v1?uid=" + PlayerPrefs.GetInt("UID", 1) + "&cid=" + PlayerPrefs.GetInt("CID") + "&begintime=" + new_url1 + "&endtime=" + new_url2 + "&type=1";
+                                print(beginTime + ":" + endTime + ":" + "cid=" + PlayerPrefs.GetInt("CID"));
+                                string url = head_url + "ProgressCompare_pc_v1?uid=" + PlayerPrefs.GetInt("UID", 1) + "&cid=" + PlayerPrefs.GetInt("CID") + "&begintime=" + beginTime + "&endtime=" + endTime + "&type=1";
                                 print("桥梁详细数据url：" + url);
 
                                 StartCoroutine(DataChange(url, uploadNameID));

@@ -153,8 +153,8 @@ namespace SpringGUI
                         if (index_num >= 2)
                         {
 
-                            string new_url1 = cander1.text;
-                            string new_url2 = cander2.text;
+                            string beginTime = cander1.text;
+                            string endTime = cander2.text;
                             // When BridgeChooseClick.state is set, the chosen bridge's BridgeCid
                             // is used. Otherwise the stored "CID" is used, which is 0 if never
                             // saved.
@@ -164,8 +164,8 @@ namespace SpringGUI
                                 {
                                     uid = PlayerPrefs.GetInt("UID"),
                                     cid = BridgeChooseClick.BridgeCid,
-                                    begintime = new_url1,
-                                    endtime = new_url2,
+                                    begintime = beginTime,
+                                    endtime = endTime,
                                     type = 2,
                                 };
                                 // DataChange runs on success. Failures go to the request's own
@@ -178,8 +178,8 @@ namespace SpringGUI
                                 {
                                     uid = PlayerPrefs.GetInt("UID"),
                                     cid = PlayerPrefs.GetInt("CID"),
-                                    begintime = new_url1,
-                                    endtime = new_url2,
+                                    begintime = beginTime,
+                                    endtime = endTime,
                                     type = 2,
                                 };
 
