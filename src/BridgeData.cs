@@ -60,12 +60,12 @@ public class BridgeData : IDataCache
         // covers yesterday through today as yyyy-MM-dd.
         if (PlayerPrefs.HasKey("CID") && PlayerPrefs.HasKey("UID"))
         {
-            string stime1 = DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd");
-            string etime2 = DateTime.Now.Date.ToString("yyyy-MM-dd");
+            string beginTime = DateTime.Now.AddDays(-1).ToString("yyyy-MM-dd");
+            string endTime = DateTime.Now.Date.ToString("yyyy-MM-dd");
             RequestMd modelData = new RequestMd{ uid = PlayerPrefs.GetInt("UID"), 
                                                 cid = PlayerPrefs.GetInt("CID"),
-                                                begintime=stime1,
-                                                endtime=etime2,
+                                                begintime=beginTime,
+                                                endtime=endTime,
                                                 type=2
             };
             XHttpManager.Instance.Get(urlGetConsInfo, modelData,DATASHOW,modelData.RequestFailded);//施工进度接口

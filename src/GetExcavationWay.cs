@@ -40,7 +40,7 @@ public class GetExcavationWay : IDataCache
     private Button backBtn;
     private Button displayBtn;
     private Button closeUIBtn;
-    private Button firSeclectBtn;
+    private Button firstSelectBtn;
     private Button secSelectName;
 
     private GameObject webPanel;
@@ -59,7 +59,7 @@ public class GetExcavationWay : IDataCache
         backBtn = transform.Find("BackBtn").GetComponent<Button>();
         displayBtn = transform.Find("headings").GetComponent<Button>();
         closeUIBtn = transform.Find("InformationShow/UIPrefab/All/Image/closeUI").GetComponent<Button>();
-        firSeclectBtn = transform.Find("InformationShow/UIPrefab/All/menu/tunnelName").GetComponent<Button>();
+        firstSelectBtn = transform.Find("InformationShow/UIPrefab/All/menu/tunnelName").GetComponent<Button>();
         secSelectName = transform.Find("InformationShow/UIPrefab/All/menu/SecName").GetComponent<Button>();
 
         webPanel = transform.Find("AoneWayInformation").gameObject;
@@ -79,7 +79,7 @@ public class GetExcavationWay : IDataCache
         displayBtn.onClick.AddListener(Hidden_Display_click);
         closeUIBtn.onClick.AddListener(Hidden_Display_click);
 
-        firSeclectBtn.onClick.AddListener(() =>
+        firstSelectBtn.onClick.AddListener(() =>
         {
             if (ImageBG.transform.Find("Scroll View").gameObject.activeSelf)
             {
@@ -155,7 +155,7 @@ public class GetExcavationWay : IDataCache
                     if (TunnelID[i] == PlayerPrefs.GetInt("CID"))
                     {
                         string currentName = TunnelName[i];
-                        string currentName1 = string.Empty;
+                        string verticalName = string.Empty;
 
                         bool ifKuoHao = false;
 
@@ -165,9 +165,9 @@ public class GetExcavationWay : IDataCache
                         for (int j = 0; j < currentName.Length; j++)
                         {
                             if (j == 0 || ifKuoHao)
-                                currentName1 = string.Concat(currentName1, currentName[j]);
+                                verticalName = string.Concat(verticalName, currentName[j]);
                             else
-                                currentName1 = string.Concat(currentName1, "\n", currentName[j]);
+                                verticalName = string.Concat(verticalName, "\n", currentName[j]);
 
                             if (currentName[j] == '(')
                             {
@@ -179,7 +179,7 @@ public class GetExcavationWay : IDataCache
                             }
                         }
 
-                        currentTunnelName.text = currentName1;
+                        currentTunnelName.text = verticalName;
                         currentTunnelName1.text = currentName;
                         // Only the first id that matches CID is shown.
                         break;

@@ -251,11 +251,11 @@ public abstract class IDataCache : SingletonScript<IDataCache>
     /// Treats 0 as no value, so a missing actual or planned chainage gives a difference of 0
     /// instead of a huge offset.
     /// </summary>
-    protected double neutralizeNum(double num1, double num2)
+    protected double neutralizeNum(double actual, double planned)
     {
-        if (num1 == 0) return 0;
-        if (num2 == 0) return 0;
-        return num1 - num2;
+        if (actual == 0) return 0;
+        if (planned == 0) return 0;
+        return actual - planned;
     }
     //桩号转换
     //将长字符串转换

@@ -233,12 +233,12 @@ public class UI_RoadProg : MonoBehaviour
 
 
         // Only the lj list of the response is used here.
-        var m_data = JsonUtility.FromJson<ConsIdListMd>(request.text);
-        if (m_data.state == true)
+        var listData = JsonUtility.FromJson<ConsIdListMd>(request.text);
+        if (listData.state == true)
         {
             // Entries are added without clearing ContentText, so calling this again adds duplicate
             // rows.
-            foreach (var item in m_data.ext.list.lj)
+            foreach (var item in listData.ext.list.lj)
             {
 
                 GameObject go = Instantiate(ListUIPerfab, ContentText);

@@ -24,7 +24,7 @@ public class WebCommu : SingletonScript<WebCommu>
     private UIController uiController;
     private AndroidJavaObject m_AndroidJavaObject;
     private StringBuilder m_StringBuilder = new StringBuilder();
-    public new string ConfigName = string.Empty;
+    public string ConfigName = string.Empty;
 
     public const string SPLIT_FLAG = "#@";
     public const string ANDROID_JAVA_CLASS_NAME = "com.unity3d.player.UnityPlayer";
