@@ -165,7 +165,7 @@ public class BridgeChooseClick : IDataCache
                 XResourceManager.Instance.StopAllLoading();
                 // The path is "{PID}/Brid{CID}.cs". For example, PID 3 and CID 12 give
                 // "3/Brid12.cs".
-                SingletonScript<BridProgController>.Instance.SetBridDataFile(string.Format("{0}/Brid{1}.cs",PlayerPrefs.GetInt("PID"), PlayerPrefs.GetInt("CID")), DateTime.Now.ToString("yyyy-MM-dd"), true);
+                BridProgController.Instance.SetBridDataFile(string.Format("{0}/Brid{1}.cs",PlayerPrefs.GetInt("PID"), PlayerPrefs.GetInt("CID")), DateTime.Now.ToString("yyyy-MM-dd"), true);
             }
         }
         obj2.SetActive(false);

@@ -204,9 +204,9 @@ public class BridgeData : IDataCache
                     phonePanel.transform.Find("Pile").GetComponent<Text>().text = "ZK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_l.ToString()) + "-ZK" + PileConversionString(dataMd.ext[i].data.modledata.zhinfor_r.ToString());
                 }
                 SetLeftLabel();
-                SingletonScript<BridProgController>.Reget();
+                BridProgController.Reget();
 
-                SingletonScript<BridProgController>.Instance.SetBridDataFile(string.Format("{0}/Brid{1}.cs",PlayerPrefs.GetInt("PID"), PlayerPrefs.GetInt("CID")), DateTime.Now.ToString("yyyy-MM-dd"), true);
+                BridProgController.Instance.SetBridDataFile(string.Format("{0}/Brid{1}.cs",PlayerPrefs.GetInt("PID"), PlayerPrefs.GetInt("CID")), DateTime.Now.ToString("yyyy-MM-dd"), true);
             }
         }
         else

@@ -54,7 +54,7 @@ public class LoadOneSecens : SingletonScript<LoadOneSecens>
         {
             // The page is notified only after the resource manager finishes initializing, so it
             // should send ids after that message.
-            SingletonScript<WebCommu>.Instance.SendCommand(APICommand.ReceiveInitializationMsg);
+            WebCommu.Instance.SendCommand(APICommand.ReceiveInitializationMsg);
         }, null, false);
     }
 

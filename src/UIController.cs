@@ -21,11 +21,11 @@ public class UIController : MonoBehaviour {
     void Start()
     {
         Init();
-        SingletonScript<WebCommu>.Instance.Init();
+        WebCommu.Instance.Init();
         // An asset is loaded only when a config name is set.
-        if (SingletonScript<WebCommu>.Instance.ConfigName != string.Empty)
+        if (WebCommu.Instance.ConfigName != string.Empty)
         {
-            SingletonScript<WebCommu>.Instance.LoadAsset(SingletonScript<WebCommu>.Instance.ConfigName);
+            WebCommu.Instance.LoadAsset(WebCommu.Instance.ConfigName);
         }
     }
 

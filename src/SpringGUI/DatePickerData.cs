@@ -237,26 +237,26 @@ namespace SpringGUI
         {
             // percent is a fraction. It is scaled by 100 for the text but used raw as the fill
             // amount, so 0.456 is shown via OneNum(45.6) with "%" and fills 0.456 of the bar.
-            sd_perent_num.text = SingletonScript<IDataCache>.Instance.OneNum(percent[0] * 100) + "%";
+            sd_perent_num.text = IDataCache.Instance.OneNum(percent[0] * 100) + "%";
             sd_perent.GetComponent<Image>().fillAmount = (float)percent[0];
-            sd_fact.text = SingletonScript<IDataCache>.Instance.OneNum(fact[0]).ToString();
-            sd_plan.text = SingletonScript<IDataCache>.Instance.OneNum(plan[0]).ToString();
-            SingletonScript<IDataCache>.Instance.ColorSwitch(sd_fact, sd_perent, fact[0], plan[0]);
-            xd_perent_num.text = SingletonScript<IDataCache>.Instance.OneNum(percent[1] * 100) + "%";
+            sd_fact.text = IDataCache.Instance.OneNum(fact[0]).ToString();
+            sd_plan.text = IDataCache.Instance.OneNum(plan[0]).ToString();
+            IDataCache.Instance.ColorSwitch(sd_fact, sd_perent, fact[0], plan[0]);
+            xd_perent_num.text = IDataCache.Instance.OneNum(percent[1] * 100) + "%";
             xd_perent.GetComponent<Image>().fillAmount = (float)percent[1];
-            xd_fact.text = SingletonScript<IDataCache>.Instance.OneNum(fact[1]).ToString();
-            xd_plan.text = SingletonScript<IDataCache>.Instance.OneNum(plan[1]).ToString();
-            SingletonScript<IDataCache>.Instance.ColorSwitch(xd_fact, xd_perent, fact[1], plan[1]);
-            yg_perent_num.text = SingletonScript<IDataCache>.Instance.OneNum(percent[2] * 100) + "%";
+            xd_fact.text = IDataCache.Instance.OneNum(fact[1]).ToString();
+            xd_plan.text = IDataCache.Instance.OneNum(plan[1]).ToString();
+            IDataCache.Instance.ColorSwitch(xd_fact, xd_perent, fact[1], plan[1]);
+            yg_perent_num.text = IDataCache.Instance.OneNum(percent[2] * 100) + "%";
             yg_perent.GetComponent<Image>().fillAmount = (float)percent[2];
-            yg_fact.text = SingletonScript<IDataCache>.Instance.OneNum(fact[2]).ToString();
-            yg_plan.text = SingletonScript<IDataCache>.Instance.OneNum(plan[2]).ToString();
-            SingletonScript<IDataCache>.Instance.ColorSwitch(yg_fact, yg_perent, fact[2], plan[2]);
-            ec_perent_num.text = SingletonScript<IDataCache>.Instance.OneNum(percent[3] * 100) + "%";
+            yg_fact.text = IDataCache.Instance.OneNum(fact[2]).ToString();
+            yg_plan.text = IDataCache.Instance.OneNum(plan[2]).ToString();
+            IDataCache.Instance.ColorSwitch(yg_fact, yg_perent, fact[2], plan[2]);
+            ec_perent_num.text = IDataCache.Instance.OneNum(percent[3] * 100) + "%";
             ec_perent.GetComponent<Image>().fillAmount = (float)percent[3];
-            ec_fact.text = SingletonScript<IDataCache>.Instance.OneNum(fact[3]).ToString();
-            ec_plan.text = SingletonScript<IDataCache>.Instance.OneNum(plan[3]).ToString();
-            SingletonScript<IDataCache>.Instance.ColorSwitch(ec_fact, ec_perent, fact[3], plan[3]);
+            ec_fact.text = IDataCache.Instance.OneNum(fact[3]).ToString();
+            ec_plan.text = IDataCache.Instance.OneNum(plan[3]).ToString();
+            IDataCache.Instance.ColorSwitch(ec_fact, ec_perent, fact[3], plan[3]);
         }
     }
 }
