@@ -17,7 +17,7 @@ public class RoadProgController : MonoBehaviour
     private UI_RoadProg m_UIRoadProg;
     private XLoadingRequest m_LoadingRequest;
     private GameObject m_ModelObj;
-    private const string RoadDataUrl = "https://progress.example/GetRoadData";
+    public const string RoadDataUrl = "https://progress.example/GetRoadData";
 
     private readonly string ListUrl = "https://progress.example/ChildProjectType?pid={0}&uid=1";
     private readonly string DataUrl = "https://progress.example/GetRoadData?uid={0}&id={1}&startTime={2}&endTime={3}";

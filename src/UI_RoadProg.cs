@@ -36,7 +36,6 @@ public class UI_RoadProg : MonoBehaviour
 
 
     private RoadProgData m_Data;
-    private const string RoadDataUrl = "https://progress.example/GetRoadData";
 
 
     void Start()
@@ -253,7 +252,7 @@ public class UI_RoadProg : MonoBehaviour
                     // too; its data is requested for the shown period.
                     PlayerPrefs.SetInt("CID", item.id);
                     RequestMd requestMd = new RequestMd() { uid = PlayerPrefs.GetInt("UID"), cid = item.id, begintime = Text_StartDate.text, endtime = Text_EndDate.text };
-                    XHttpManager.Instance.Get(RoadDataUrl, requestMd, dataStr =>
+                    XHttpManager.Instance.Get(RoadProgController.RoadDataUrl, requestMd, dataStr =>
                         GameObject.Find("RoadProgController").GetComponent<RoadProgController>().LoadModel(JsonUtility.FromJson<RoadProgData>(dataStr)), requestMd.RequestFailded);//添加模型
 
                 });
